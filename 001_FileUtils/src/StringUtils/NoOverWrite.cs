@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+
+namespace FileUtils
+{
+    public class NoOverWrite
+    {
+        public static string Rename(string name)
+        {
+            string str = name;
+
+            bool isFile = false;
+            if (name.LastIndexOf(".") >= name.Length - 5)
+            {
+                isFile = true;
+            }
+
+            if (isFile)
+            {
+                while (File.Exists(str))
+                {
+                    int x = str.IndexOf("(", 0);
+                    int y = str.IndexOf(")", 0);
+                    if (x > 0 && y > x)
+                    {
+                        try
+                        {
+                            int i = System.Convert.ToInt32((str.Substring(x + 1, y - x - 1)));
+                            str = str.Replace("(" + i.ToString() + ")", "(" + (i + 1).ToString() + ")");
+                        }
+                        catch (Exception)
+                        {
+                            str = getNewName(str);
+                        }
+                    }
+                    else
+                    {
+                        str = getNewName(str);
+                    }
+                }
+            }
+            else
+            {
+                while (Directory.Exists(str))
+                {
+                    int x = str.IndexOf("(", 0);
+                    int y = str.IndexOf(")", 0);
+                    if (x > 0 && y > x)
+                    {
+                        try
+                        {
+                            int i = System.Convert.ToInt32((str.Substring(x + 1, y - x - 1)));
+                            str = str.Replace("(" + i.ToString() + ")", "(" + (i + 1).ToString() + ")");
+                        }
+                        catch (Exception)
+                        {
+                            str = getNewName1(str);
+                        }
+                    }
+                    else
+                    {
+                        str = getNewName1(str);
+                    }
+                }
+            }
+
+            return str;
+        }
+
+        private static string getNewName(string word)
+        {
+            int index;
+            string name;
+            string ext;
+            index = word.Length - 5;
+            index = word.IndexOf(".", index);
+            name = word.Substring(0, index);
+            ext = word.Substring(index, word.Length - index);
+            return (name + "(1)" + ext);
+        }
+
+        private static string getNewName1(string word)
+        {
+            return (word + "(1)");
+        }
+
+        public static string FileName(string path)
+        {
+            int i = path.LastIndexOf("\\");
+            if (i > -1)
+                return path.Substring(i + 1);
+            else
+                return ("");
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace CalsaVio.app.Interfaces
+{
+    public interface IAppVersionAndBuild
+    {
+        string GetVersionNumber();
+
+        string GetBuildNumber();
+    }
+}

@@ -1,0 +1,7 @@
+namespace CalsaVio.app.Interfaces
+{
+    public interface ICompressImages
+    {
+        string CompressImage(string path);
+    }
+}

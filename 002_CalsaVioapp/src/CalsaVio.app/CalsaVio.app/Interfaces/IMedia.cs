@@ -1,0 +1,8 @@
+namespace CalsaVio.app.Interfaces
+{
+    public interface IMediaService
+    {
+        void OpenGallery();
+        void ClearFileDirectory();
+    }
+}

@@ -1,0 +1,8 @@
+namespace CalsaVio.app
+{
+    public interface ISpeechToText
+    {
+        void StartSpeechToText();
+        void StopSpeechToText();
+    }
+}

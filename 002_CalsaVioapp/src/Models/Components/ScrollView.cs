@@ -1,0 +1,10 @@
+using Xamarin.Forms;
+
+namespace CalsaVio.app.Models.Components
+{
+    public class ScrollView:
+                Xamarin.Forms.ScrollView
+    {
+        public ScrollView() { }
+    }
+}
