@@ -481,6 +481,24 @@ string evento, string hora, string os)
 
         }
     }
+    public class OsItem : System.ComponentModel.INotifyPropertyChanged
+    {
+        public string id { get; set; }
+        public string numero { get; set; }
+        public string data_emissao { get; set; }
+        public string cliente { get; set; }
+        public string telefone { get; set; }
+        public bool money_visible { get; set; }
+        public string subtotal { get; set; }
+        public string outros { get; set; }
+        public string total { get; set; }
+        public string assinatura { get; set; }
+        public string status { get; set; }
+        public string obs { get; set; }
+        public string obs_tecnico { get; set; }
+        public List<OsItemService> itens { get; set; }
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+    }
     public class OsItemService
     {
         public int id { get; set; }

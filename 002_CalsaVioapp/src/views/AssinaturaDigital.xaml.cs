@@ -1,7 +1,5 @@
 using CalsaVio.app.Interfaces;
 using CalsaVio.app.Models;
-using CalsaVio.app.Resources;
-using CalsaVio.app.Services;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using System;

@@ -34,7 +34,7 @@ namespace CalsaVio.app.Views
                 {
                     new HomeMasterMenuItem {Id =  2,Title="Agenda"               ,Icon="\uf073"               , TargetType=typeof(Agenda)},
                     new HomeMasterMenuItem {Id =  3,Title="Ordens de Serviço"    ,Icon="\uf044"    ,TargetType=typeof(Ordens)   },
-                    new HomeMasterMenuItem {Id =  6,Title="Ocorrências"          ,Icon="\uf086"       ,TargetType=typeof(Pmocs)},
+                    new HomeMasterMenuItem {Id =  6,Title="Ocorrências"          ,Icon="\uf086"       ,TargetType=typeof(Ocorrencias)},
                     new HomeMasterMenuItem {Id =  0,Title="Manutenção"           ,Icon="\uf0C0"       ,TargetType=typeof(Clientes)},
                     new HomeMasterMenuItem {Id =  1,Title="QR Code"              ,Icon="\uf029"         ,TargetType=typeof(Clientes)},
                     new HomeMasterMenuItem {Id =  0,Title="Cadastar Cliente"     ,Icon="\uf234",       TargetType=typeof(CadCliente)},

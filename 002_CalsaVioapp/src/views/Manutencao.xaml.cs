@@ -156,9 +156,12 @@ namespace CalsaVio.app.Views
             if (CurrentPage.Title == "Lavagem")
             {
                 lavagem_form.Update(args);
-            }else if(CurrentPage.Title == "Dano")
+            }else if(CurrentPage.Title == "Danos")
             {
                 dano_form.Update(args);
+            }else if(CurrentPage.Title == "Preventiv")
+            {
+                preventiva_form.Update(args);
             }else
             {
                 corretiva_form.Update(args);

@@ -1,4 +1,3 @@
-using CalsaVio.app.Components;
 using CalsaVio.app.Core;
 using CalsaVio.app.Models;
 using System;

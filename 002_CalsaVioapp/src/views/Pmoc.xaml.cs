@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
-using CalsaVio.app.Libraries;
 using CalsaVio.app.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

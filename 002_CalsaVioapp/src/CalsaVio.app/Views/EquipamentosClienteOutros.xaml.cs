@@ -6,8 +6,6 @@ using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json;
 using CalsaVio.app.Models;
-using Rg.Plugins.Popup.Animations;
-using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

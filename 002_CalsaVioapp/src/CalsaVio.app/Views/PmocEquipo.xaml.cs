@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using CalsaVio.app.Models;
 using CalsaVio.app.Models.Views;
 using Newtonsoft.Json.Linq;
-using CalsaVio.app.Views.Controls;
 
 namespace CalsaVio.app.Views
 {

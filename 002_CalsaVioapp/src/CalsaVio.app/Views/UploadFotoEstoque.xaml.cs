@@ -3,7 +3,6 @@ using Plugin.Media;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using CalsaVio.app.Interfaces;
-using CalsaVio.app.Utils;
 using System;
 using System.Collections.Generic;
 using System.Net.Http;

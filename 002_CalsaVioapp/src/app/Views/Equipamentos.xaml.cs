@@ -1,4 +1,3 @@
-using CalsaVio.app.Helper;
 using CalsaVio.app.Models;
 using System;
 using System.Collections.ObjectModel;
@@ -13,7 +12,6 @@ using System.Text;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using Rg.Plugins.Popup.Services;
-using dotMorten.Xamarin.Forms;
 using System.Linq;
 
 namespace CalsaVio.app.Views

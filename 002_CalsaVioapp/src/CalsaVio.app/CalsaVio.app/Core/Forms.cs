@@ -465,12 +465,12 @@ namespace CalsaVio.app.Core
                             field.IsVisible = previousLabel.IsVisible = Visible;
                         if (field.type == "textarea")
                         {
-                            grid.RowDefinitions[i].Height = Visible ? 110 : new GridLength(1, GridUnitType.Star);
+                            grid.RowDefinitions[Grid.GetRow(v)].Height = Visible ? 110 : new GridLength(1, GridUnitType.Star);
                                 ((CalsaVio.app.Models.Components.Editor)field).Height = Visible ? 110 : 0;
                                     ((CalsaVio.app.Models.Components.Editor)field).HeightRequest = Visible ? 110 : 0;
                         } else if (field.type == "text")
                         {
-                            grid.RowDefinitions[i].Height = new GridLength(1, GridUnitType.Star);
+                            grid.RowDefinitions[Grid.GetRow(v)].Height = new GridLength(1, GridUnitType.Star);
                         }
                     }
                 }

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
 using System.Net.Http;
 using CalsaVio.app.Models;

@@ -7,7 +7,6 @@ using CalsaVio.app.Models;
 using CalsaVio.app.Models.Components;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static CalsaVio.app.Models.Components.WorkaroundEvents;
 using Picker = CalsaVio.app.Models.Components.Picker;
 
 namespace CalsaVio.app.Views

@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace CalsaVio.app
+{
+    public partial class App : Application
+    {
+        public App()
+        {
+            MainPage = new Login();
+        }
+    }
+}

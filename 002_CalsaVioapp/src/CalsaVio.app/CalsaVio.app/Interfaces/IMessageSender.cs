@@ -1,0 +1,6 @@
+namespace CalsaVio.app
+{
+    public interface IMessageSender
+    {
+    }
+}
