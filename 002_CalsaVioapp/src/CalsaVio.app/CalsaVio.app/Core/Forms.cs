@@ -9,6 +9,7 @@ using System.Net.Http;
 using System.Text;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using View = Xamarin.Forms.View;
 
 namespace CalsaVio.app.Core
 {
