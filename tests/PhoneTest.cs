@@ -1,0 +1,56 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Android.Phone;
+using CalsaVio.Droid;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Each test: a fresh API stand-in on a free port and a fresh phone with empty storage, the app started as MainActivity does.
+public abstract class PhoneTest : IDisposable
+{
+    readonly Microsoft.AspNetCore.Builder.WebApplication api;
+    protected readonly string Url;
+    protected string Screen;
+
+    protected PhoneTest()
+    {
+        Environment.SetEnvironmentVariable("CALSAVIO_PHONE_STORAGE", Path.Combine(Path.GetTempPath(), "calsavio-test-" + Guid.NewGuid().ToString("N")));
+        api = CalsaVioApi.Server.Start("http://127.0.0.1:0");
+        Url = api.Urls.First();
+        Screen = MainActivity.Start(Url);
+    }
+
+    protected string Do(string command) => Screen = Phone.Send(command);
+
+    // The number [n] of the first touchable line of the screen that holds text.
+    protected int N(string text)
+    {
+        foreach (string line in Screen.Split('\n'))
+        {
+            var m = Regex.Match(line, @"^\s*\[(\d+)\]");
+            if (m.Success && line.Contains(text)) return int.Parse(m.Groups[1].Value);
+        }
+        throw new Xunit.Sdk.XunitException("nothing touchable with \"" + text + "\" on the screen:\n" + Screen);
+    }
+
+    protected string Tap(string text) => Do("tap " + N(text));
+    protected string Type(string text, string value) => Do("type " + N(text) + " " + value);
+
+    protected void Login(string user = "tecnico", string password = "1234")
+    {
+        Type("Usuario", user);
+        Type("Senha", password);
+        Tap("Entrar");
+    }
+
+    protected void Menu(string item)
+    {
+        Do("menu");
+        Tap(item);
+    }
+
+    public void Dispose() => api.StopAsync().Wait();
+}
