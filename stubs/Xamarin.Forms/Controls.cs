@@ -244,6 +244,15 @@ public class HtmlWebViewSource : WebViewSource { public string Html { get; set; 
 
 public class WebView : View
 {
-    WebViewSource source;
+    WebViewSource source; string loadedUrl, page;
     public WebViewSource Source { get => source; set => Set(ref source, value); }
+    // the phone's browser: a url loads once through the phone's network (no TLS here: https is asked as plain http, which reaches the API stand-in)
+    internal string Page(string url)
+    {
+        if (loadedUrl == url) return page;
+        loadedUrl = url;
+        try { using var c = new System.Net.Http.HttpClient(); page = c.GetStringAsync(new UriBuilder(url) { Scheme = "http", Port = -1 }.Uri).GetAwaiter().GetResult(); }
+        catch (Exception e) { page = "<p>(a página não abriu: " + e.Message + ")</p>"; }
+        return page;
+    }
 }

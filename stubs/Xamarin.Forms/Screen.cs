@@ -129,7 +129,7 @@ public static class Screen
             case Picker p:
                 var opts = p.Items.Take(40).Select((x, i) => i + "=" + Txt(x)).ToList();
                 Line(Add("picker", p), $"picker{(string.IsNullOrEmpty(p.Title) ? "" : " \"" + Txt(p.Title) + "\"")}: {(p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? Txt(p.Items[p.SelectedIndex]) : "(none)")}"
-                    + " {" + string.Join(", ", opts) + (p.Items.Count > 40 ? ", ..." : "") + "}");
+                    + " {" + string.Join(", ", opts) + (p.Items.Count > 40 ? ", ..." : "") + "}" + (p.IsEnabled ? "" : " (disabled)"));
                 return;
             case DatePicker d: Line(Add("date", d), "date: " + d.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)); return;
             case CheckBox c: Line(Add("check", c), "checkbox " + (c.IsChecked ? "[x]" : "[ ]")); return;
@@ -137,7 +137,7 @@ public static class Screen
             case ActivityIndicator a: if (a.IsRunning) Line(0, "(loading...)"); return;
             case Image i: if (i.Source != null) Line(tap ? Add("tap", i) : 0, "image: " + i.Source); return;
             case WebView w:
-                if (w.Source is UrlWebViewSource u) Line(0, "web: " + u.Url);
+                if (w.Source is UrlWebViewSource u) { Line(0, "web: " + u.Url); foreach (var x in HtmlLines(w.Page(u.Url)).Take(40)) Line(0, "  " + x); }
                 else if (w.Source is HtmlWebViewSource h) { Line(0, "web page:"); foreach (var x in HtmlLines(h.Html).Take(40)) Line(0, "  " + x); }
                 return;
             case ListView lv: List(lv); return;
@@ -260,6 +260,7 @@ public static class Screen
                     return null;
                 case "pick":
                     if (!(t.El is Picker p)) return "[" + n + "] is not a picker";
+                    if (!p.IsEnabled) return "the picker is disabled";
                     if (!int.TryParse(rest.Trim(), out var k) || k < 0 || k >= p.Items.Count) return "pick " + n + " K: K from 0 to " + (p.Items.Count - 1);
                     p.Focus(); p.SelectedIndex = k; p.Unfocus(); return null;
                 case "date":
