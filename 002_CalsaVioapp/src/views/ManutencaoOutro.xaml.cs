@@ -100,7 +100,7 @@ namespace CalsaVio.app.Views
 
 			if(!string.IsNullOrEmpty(manutencao_id))
             {
-				LoadManutencao(manutencao_id);
+				_form.DropdownLoad += (s, e) => LoadManutencao(manutencao_id);   // fill the form once it is built (after its "tipo" list loads)
             }
 		}		
 
@@ -140,10 +140,10 @@ namespace CalsaVio.app.Views
 					_form.SetEditorValue("q9_txt", Exists.String(manutencao, "q9_txt"));
 					_form.SetCheckboxValue("q10", Exists.Integer(manutencao, "q10").GetValueOrDefault() == 1);
 					if (Exists.Integer(manutencao, "q10").GetValueOrDefault() == 1) _form.SetVisible("q11,q12,q13,q14,q15,q16", true);
-					_form.SetEditorValue("q11", Exists.String(manutencao, "q11"));
-					_form.SetEditorValue("q12", Exists.String(manutencao, "q12"));
-					_form.SetEditorValue("q13", Exists.String(manutencao, "q13"));
-					_form.SetEditorValue("q14", Exists.String(manutencao, "q14"));
+					_form.SetEntryValue("q11", Exists.String(manutencao, "q11"));
+					_form.SetEntryValue("q12", Exists.String(manutencao, "q12"));
+					_form.SetEntryValue("q13", Exists.String(manutencao, "q13"));
+					_form.SetEntryValue("q14", Exists.String(manutencao, "q14"));
 					_form.SetEditorValue("q15", Exists.String(manutencao, "q15"));
 					_form.SetEditorValue("q16", Exists.String(manutencao, "q16"));
 					_form.SetEditorValue("q17", Exists.String(manutencao, "q17"));

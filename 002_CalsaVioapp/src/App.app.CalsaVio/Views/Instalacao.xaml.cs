@@ -170,7 +170,7 @@ namespace CalsaVio.app.Views {
                 string capacidade = equipamento.capacidade;
                 equipamento_id = equipamento.id;
 
-                instalacao_form.SetEntryValue("modelo", modelo);
+                instalacao_form.SetPickerValue("modelo", modelo);
                 instalacao_form.SetEntryValue("marca", marca);
                 instalacao_form.SetEntryValue("local", local);
                 instalacao_form.SetEntryValue("capacidade", capacidade);
