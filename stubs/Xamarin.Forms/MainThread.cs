@@ -120,6 +120,8 @@ public static class MainThread
         public void Dispose() { if (Interlocked.Exchange(ref done, 1) == 0) Interlocked.Decrement(ref userWaits); }
     }
     public static IDisposable WaitingForUser() { Interlocked.Increment(ref userWaits); return new UserWait(); }
+    // a new app on the phone: what the old one still awaited (alerts, camera...) keeps it busy no more
+    internal static void Forget() { if (loop != null) Interlocked.Exchange(ref loop.Ops, 0); Interlocked.Exchange(ref userWaits, 0); }
 }
 
 // which pages are showing; Appearing/Disappearing when that changes

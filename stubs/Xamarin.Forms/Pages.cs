@@ -54,6 +54,7 @@ sealed class PageNavigation : INavigation
         {
             for (Element e = page; e != null; e = e.Parent) if (e is NavigationPage n) return n;
             if (page is MasterDetailPage m && m.Detail is NavigationPage d) return d;
+            if (page.PoppedFrom != null) return page.PoppedFrom;   // still leaving its NavigationPage (the pop animates)
             throw new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
         }
     }
@@ -96,7 +97,7 @@ public class Page : VisualElement
     protected virtual void OnDisappearing() { }
     protected virtual bool OnBackButtonPressed() => false;
     public bool SendBackButtonPressed() => OnBackButtonPressed();
-    internal bool Shown;
+    internal bool Shown; internal NavigationPage PoppedFrom;
     public void SendAppearing() { if (Shown) return; Shown = true; OnAppearing(); Appearing?.Invoke(this, EventArgs.Empty); }
     public void SendDisappearing() { if (!Shown) return; Shown = false; OnDisappearing(); Disappearing?.Invoke(this, EventArgs.Empty); }
 
@@ -131,6 +132,8 @@ public class NavigationPage : Page
     {
         if (Stack.Count <= 1) return Task.FromResult<Page>(null);
         var p = Stack[^1]; Stack.RemoveAt(Stack.Count - 1); Visibility.Update(); p.Parent = null;
+        // on a phone the page leaves after the animation: a PopAsync it asks for meanwhile is queued on this NavigationPage
+        p.PoppedFrom = this; Internals.MainThread.Post(() => p.PoppedFrom = null);
         return Task.FromResult(p);
     }
     protected override bool OnBackButtonPressed()

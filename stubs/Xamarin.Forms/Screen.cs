@@ -137,7 +137,7 @@ public static class Screen
             case ActivityIndicator a: if (a.IsRunning) Line(0, "(loading...)"); return;
             case Image i: if (i.Source != null) Line(tap ? Add("tap", i) : 0, "image: " + i.Source); return;
             case WebView w:
-                if (w.Source is UrlWebViewSource u) Line(0, "web: " + u.Url);
+                if (w.Source is UrlWebViewSource u) { Line(0, "web: " + u.Url); foreach (var x in HtmlLines(Load(w, u.Url)).Take(40)) Line(0, "  " + x); }
                 else if (w.Source is HtmlWebViewSource h) { Line(0, "web page:"); foreach (var x in HtmlLines(h.Html).Take(40)) Line(0, "  " + x); }
                 return;
             case ListView lv: List(lv); return;
@@ -192,6 +192,24 @@ public static class Screen
             foreach (var x in plain.Where(Touch)) sb.Append("   ").AppendLine(x);
         }
         if (lv.Rows.Count == 0) Line(0, "(empty list)");
+    }
+
+    // a web view loads its page once, through the phone's network (the API stand-in answers printable pages by path, whatever the host)
+    static readonly System.Runtime.CompilerServices.ConditionalWeakTable<WebView, Tuple<string, string>> Pages = new();
+    static string Load(WebView w, string url)
+    {
+        if (Pages.TryGetValue(w, out var p) && p.Item1 == url) return p.Item2;
+        string html;
+        try
+        {
+            var uri = new Uri(url);
+            var via = System.Net.Http.HttpClient.DefaultProxy.GetProxy(uri);
+            using var c = new System.Net.Http.HttpClient();
+            html = c.GetStringAsync(via == null || via == uri ? uri : new Uri(via, uri.PathAndQuery)).GetAwaiter().GetResult();
+        }
+        catch (Exception e) { html = "(page not loaded: " + e.Message + ")"; }
+        Pages.AddOrUpdate(w, Tuple.Create(url, html));
+        return html;
     }
 
     static IEnumerable<string> HtmlLines(string html)
@@ -332,7 +350,7 @@ public static class Screen
 
     public static void Reset()
     {
-        PopupStack.Clear(); Alert.ClearAll(); targets = new List<Target>();
+        PopupStack.Clear(); Alert.ClearAll(); MainThread.Forget(); targets = new List<Target>();
         lock (Notices) Notices.Clear();
         Visibility.Reset(); MessagingCenter.Clear();
     }

@@ -55,7 +55,7 @@ namespace CalsaVio.app.Models.Views
             BorderColor = Color.White;
             int i = 0;
 
-            _check = new CheckBox { field_name = field, type = "checkbox" };
+            _check = new CheckBox { field_name = field, type = "checkbox", IsChecked = value == "1" };
             try { _check.CheckedChanged += ChkEvent; } catch (Exception) {; }
             grid.Children.Add(_check, 0, i);
 

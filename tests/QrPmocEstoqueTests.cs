@@ -1,0 +1,168 @@
+using System;
+using System.IO;
+using System.Linq;
+using SkiaSharp;
+using Xunit;
+
+// QR code → client, PMOC checklists, stock by QR → photo upload.
+public class QrPmocEstoqueTests : PhoneTest
+{
+    static readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "calsavio-qr-tests")).FullName;
+
+    // A PNG of the QR code of text (or a plain orange photo when text is null), in a temp folder.
+    static string Picture(string text)
+    {
+        string file = Path.Combine(Dir, (text ?? "photo") + ".png");
+        using var bmp = new SKBitmap(new SKImageInfo(200, 200, SKColorType.Bgra8888, SKAlphaType.Premul));
+        if (text == null) bmp.Erase(SKColors.Orange);
+        else
+        {
+            var px = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 200, Height = 200, Margin = 2 } }.Write(text);
+            System.Runtime.InteropServices.Marshal.Copy(px.Pixels, 0, bmp.GetPixels(), px.Pixels.Length);
+        }
+        using (var f = File.Create(file)) bmp.Encode(f, SKEncodedImageFormat.Png, 100);
+        return file;
+    }
+
+    string Scan(string menu, string tag) { Menu(menu); return Do("camera " + Picture(tag)); }
+
+    [Fact]
+    public void QrCodeShowsClientEquipmentHistoryReportAndAsksTransferForAnotherCompany()
+    {
+        Login();
+        Scan("QR Code", "CV1001");
+        Assert.Contains("Padaria Pão Quente Ltda", Screen);
+        Assert.Contains("Rua Augusta 1200", Screen);
+        Assert.Contains("row: CV1001 - Salão Split Hi-Wall / LG", Screen);
+        Assert.Contains("Instalação", Screen);
+        Tap("Preventiva");
+        Assert.Contains("== Manutenção: CV1001 ==", Screen);
+        Assert.Contains("descricao Filtros sujos, limpeza geral feita.", Screen);
+        Do("back");
+        Tap("CV1001 - Salão");
+        Assert.Contains("tab: Preventiv", Screen);
+
+        Scan("QR Code", "CV2001");
+        Assert.Contains("pertence a outra empresa", Screen);
+        Do("answer Sim");
+        Assert.Contains("Solicitação de Transferência de Cliente", Screen);
+        Assert.Contains("editor: Solicitação de Transferência do Cliente: Clínica Vida Saudável Belo Horizonte-MG", Screen);
+        Tap("[exchange]");
+        Do("answer Sim");
+        Assert.Contains("Solicitação Enviada!", Screen);
+    }
+
+    [Fact]
+    public void QrCodeBackUnknownTagRefusedTransferAndEmptyMessage()
+    {
+        Login();
+        Menu("QR Code");
+        Do("back");
+        Assert.Contains("== Agenda / Clientes ==", Screen);   // camera closed: nothing happens
+        Scan("QR Code", "CV9999");
+        Assert.Contains("Cliente não encontrado", Screen);
+        Do("answer Fechar");
+        Scan("QR Code", "CV2001");
+        Do("answer Não");
+        Assert.Contains("Clínica Vida Saudável", Screen);
+        Assert.Contains("(empty list)", Screen);                // another company's equipment is not shown
+        Scan("QR Code", "CV2001");
+        Do("answer Sim");
+        Type("editor", "");
+        Tap("[exchange]");
+        Do("answer Sim");
+        Assert.Contains("Dados Incorretos!", Screen);           // the API refuses a request without a message
+    }
+
+    [Fact]
+    public void PmocChecklistIsSavedWithNotesAndDatesAndShownAgain()
+    {
+        Login();
+        Menu("Pmocs Programados");
+        Tap("Buscar");
+        Type("search", "Padaria");
+        Assert.DoesNotContain("Hotel Bela Vista", Screen);
+        Tap("Padaria Pão Quente Ltda");
+        Tap("CV1001");
+        Assert.Contains("== CV1001 Split Hi-Wall ==", Screen);
+        Assert.Contains("button: Salvar (disabled)", Screen);
+        Tap("Limpar filtros de ar");
+        Assert.Contains("date: " + DateTime.Today.AddMonths(1).ToString("yyyy-MM-dd"), Screen);   // PMOC date + period (M)
+        Type("entry", "Filtro trocado");
+        Do("date " + N("date:") + " 2027-03-15");
+        Tap("Fechar");
+        while (Screen.Contains("checkbox [ ]")) Tap("checkbox [ ]");
+        Tap("Salvar");
+        Tap("Padaria Pão Quente Ltda");
+        Tap("CV1001");
+        Assert.Equal(4, Screen.Split('\n').Count(l => l.Contains("checkbox [x]")));
+        Tap("Limpar filtros de ar");
+        Assert.Contains("entry: Filtro trocado", Screen);
+        Assert.Contains("date: 2027-03-15", Screen);
+    }
+
+    [Fact]
+    public void PmocQrFiltersPmocsAndEquipmentAndSaveNeedsEveryCheck()
+    {
+        Login();
+        Menu("Pmocs Programados");
+        Tap("[qrcode]");
+        Do("camera " + Picture("CV1004"));
+        Assert.Contains("Hotel Bela Vista", Screen);
+        Assert.DoesNotContain("Padaria", Screen);
+        Menu("Pmocs Programados");
+        Tap("Padaria");
+        Assert.Contains("CV1001", Screen);
+        Tap("[qrcode]");
+        Do("camera " + Picture("CV1002"));
+        Assert.DoesNotContain("CV1001", Screen);
+        Tap("CV1002");
+        Tap("checkbox [ ]"); Tap("checkbox [ ]"); Tap("checkbox [ ]");
+        Assert.Contains("button: Salvar (disabled)", Screen);
+        Tap("checkbox [x]");                                     // unchecking keeps it disabled
+        Tap("checkbox [ ]"); Tap("checkbox [ ]");
+        Assert.DoesNotContain("(disabled)", Screen);
+    }
+
+    [Fact]
+    public void StockItemByQrGetsAnUploadedPhoto()
+    {
+        Login();
+        Scan("Estoque", "P0001");
+        Assert.Contains("Split Hi-Wall LG 12000 BTU", Screen);
+        Assert.Contains("Ar-condicionado", Screen);
+        Tap("[camera]");
+        Tap("Selecionar Imagens");
+        Do("gallery " + Picture(null));
+        Assert.Contains("carousel: 1 item(s)", Screen);
+        Tap("Enviar Imagens");
+        Assert.Contains("Imagem enviada!", Screen);
+        Do("answer OK");
+        Scan("Estoque", "P0001");
+        Assert.Matches(@"image: https://\S+/fotos/1_[0-9a-f]{32}\.jpg", Screen);
+        Assert.DoesNotContain("[camera]", Screen);
+    }
+
+    [Fact]
+    public void StockPhotoOfASupplyStaysOnTheSupplyAndUnknownTagsAreEmpty()
+    {
+        Login();
+        Scan("Estoque", "I0001");
+        Assert.Contains("Gás R410A 11kg", Screen);
+        Tap("[camera]");
+        Tap("Selecionar Imagens");
+        Do("gallery " + Picture(null));
+        Tap("Enviar Imagens");
+        Do("answer OK");
+        Scan("Estoque", "P0001");                                // same estoque_id, other table: no photo
+        Assert.Contains("[camera]", Screen);
+        Scan("Estoque", "I0001");
+        Assert.Contains("/fotos/1_", Screen);
+        Scan("Estoque", "P9999");
+        Assert.Contains("Produto não encontrado", Screen);
+        Do("answer Fechar");
+        Assert.DoesNotContain("Split", Screen);
+        Scan("Estoque", "X0001");
+        Assert.Contains("Insumo não encontrado", Screen);
+    }
+}
