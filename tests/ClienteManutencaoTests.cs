@@ -1,32 +1,13 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using SkiaSharp;
 using Xunit;
 
 // Clients → client → AC / other equipment maintenance, installation, equipment and client registration.
 public class ClienteManutencaoTests : PhoneTest
 {
     static readonly string Today = DateTime.Today.ToString("yyyy-MM-dd");
-
-    static string Image(SKBitmap b, string ext)
-    {
-        string dir = Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("CALSAVIO_PHONE_STORAGE"), "test-images")).FullName;
-        string path = Path.Combine(dir, Guid.NewGuid().ToString("N") + ext);   // pictures on the phone's own storage
-        using (var f = File.Create(path)) b.Encode(f, ext == ".png" ? SKEncodedImageFormat.Png : SKEncodedImageFormat.Jpeg, 90);
-        b.Dispose();
-        return path;
-    }
-    static string Photo() { var b = new SKBitmap(40, 30); b.Erase(SKColors.Teal); return Image(b, ".jpg"); }
-    static string Qr(string text)
-    {
-        var p = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 200, Height = 200 } }.Write(text);
-        var b = new SKBitmap(new SKImageInfo(p.Width, p.Height, SKColorType.Bgra8888));
-        System.Runtime.InteropServices.Marshal.Copy(p.Pixels, 0, b.GetPixels(), p.Pixels.Length);
-        return Image(b, ".png");
-    }
 
     void Taps(params string[] texts) { foreach (var t in texts) Tap(t); }
     void Alert(string text, string button) { Assert.Contains(text, Screen); Do("answer " + button); }
@@ -59,7 +40,7 @@ public class ClienteManutencaoTests : PhoneTest
     {
         Menu("Manutenção");
         Tap("[qrcode]");
-        Do("camera " + Qr(tag));
+        Do("camera " + Picture(tag));
     }
 
     [Fact]
@@ -69,7 +50,7 @@ public class ClienteManutencaoTests : PhoneTest
         Taps("Manutenção (Ar Condicionado)", "CV1001", "Suja");
         Speak("[Mic]", "Serpentina lavada");
         Assert.Contains("editor: Serpentina lavada", Screen);
-        Photos(Photo(), Photo());
+        Photos(Picture(), Picture());
         Save("Manutenção Salva!");
 
         Taps("CV1001", "tab: Corretiva", "Filtros", "Houve substituição de peças");
@@ -119,7 +100,7 @@ public class ClienteManutencaoTests : PhoneTest
         Do("draw 1 10,10 80,60 150,20");
         Tap("[save]");
         Alert("Imagem enviada!", "Fechar");
-        Photos(Photo());
+        Photos(Picture());
         Save("Manutenção Salva!");
 
         Taps("CV1003", "Histórico", Today + " - Corretiva");

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Android.Phone;
+using SkiaSharp;
 using CalsaVio.Droid;
 using Xunit;
 
@@ -50,6 +51,22 @@ public abstract class PhoneTest : IDisposable
     {
         Do("menu");
         Tap(item);
+    }
+
+    // A PNG on the phone's storage: the QR code of text, or a plain photo when text is null.
+    protected static string Picture(string text = null)
+    {
+        using var bmp = new SKBitmap(new SKImageInfo(200, 200, SKColorType.Bgra8888, SKAlphaType.Premul));
+        if (text == null) bmp.Erase(SKColors.Orange);
+        else
+        {
+            var px = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 200, Height = 200, Margin = 2 } }.Write(text);
+            System.Runtime.InteropServices.Marshal.Copy(px.Pixels, 0, bmp.GetPixels(), px.Pixels.Length);
+        }
+        string dir = Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("CALSAVIO_PHONE_STORAGE"), "pictures")).FullName;
+        string file = Path.Combine(dir, Guid.NewGuid().ToString("N") + ".png");
+        using (var f = File.Create(file)) bmp.Encode(f, SKEncodedImageFormat.Png, 100);
+        return file;
     }
 
     public void Dispose() => api.StopAsync().Wait();

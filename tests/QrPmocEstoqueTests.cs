@@ -1,29 +1,10 @@
 using System;
-using System.IO;
 using System.Linq;
-using SkiaSharp;
 using Xunit;
 
 // QR code → client, PMOC checklists, stock by QR → photo upload.
 public class QrPmocEstoqueTests : PhoneTest
 {
-    static readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "calsavio-qr-tests")).FullName;
-
-    // A PNG of the QR code of text (or a plain orange photo when text is null), in a temp folder.
-    static string Picture(string text)
-    {
-        string file = Path.Combine(Dir, (text ?? "photo") + ".png");
-        using var bmp = new SKBitmap(new SKImageInfo(200, 200, SKColorType.Bgra8888, SKAlphaType.Premul));
-        if (text == null) bmp.Erase(SKColors.Orange);
-        else
-        {
-            var px = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 200, Height = 200, Margin = 2 } }.Write(text);
-            System.Runtime.InteropServices.Marshal.Copy(px.Pixels, 0, bmp.GetPixels(), px.Pixels.Length);
-        }
-        using (var f = File.Create(file)) bmp.Encode(f, SKEncodedImageFormat.Png, 100);
-        return file;
-    }
-
     string Scan(string menu, string tag) { Menu(menu); return Do("camera " + Picture(tag)); }
 
     [Fact]
@@ -133,7 +114,7 @@ public class QrPmocEstoqueTests : PhoneTest
         Assert.Contains("Ar-condicionado", Screen);
         Tap("[camera]");
         Tap("Selecionar Imagens");
-        Do("gallery " + Picture(null));
+        Do("gallery " + Picture());
         Assert.Contains("carousel: 1 item(s)", Screen);
         Tap("Enviar Imagens");
         Assert.Contains("Imagem enviada!", Screen);
@@ -151,7 +132,7 @@ public class QrPmocEstoqueTests : PhoneTest
         Assert.Contains("Gás R410A 11kg", Screen);
         Tap("[camera]");
         Tap("Selecionar Imagens");
-        Do("gallery " + Picture(null));
+        Do("gallery " + Picture());
         Tap("Enviar Imagens");
         Do("answer OK");
         Scan("Estoque", "P0001");                                // same estoque_id, other table: no photo

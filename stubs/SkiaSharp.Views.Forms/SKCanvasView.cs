@@ -32,7 +32,6 @@ public class SKCanvasView : View, IDrawingSurface
     public bool EnableTouchEvents { get; set; }
     public event EventHandler<SKPaintSurfaceEventArgs> PaintSurface;
     public event EventHandler<SKTouchEventArgs> Touch;
-    public SKSize CanvasSize => new SKSize(PixelWidth, PixelHeight);
     public int PixelWidth => WidthRequest > 0 ? (int)WidthRequest : 400;
     public int PixelHeight => HeightRequest > 0 ? (int)HeightRequest : 300;
 

@@ -291,7 +291,6 @@ public struct Color : IEquatable<Color>
     public static Color Black => new Color(0, 0, 0);
     public static Color Red => FromRgb(255, 0, 0);
     public static Color Green => FromRgb(0, 128, 0);
-    public static Color Blue => FromRgb(0, 0, 255);
     public static Color Orange => FromRgb(255, 165, 0);
     public static Color Gray => FromRgb(128, 128, 128);
     internal static bool TryNamed(string name, out Color c)

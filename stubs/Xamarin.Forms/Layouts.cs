@@ -85,24 +85,17 @@ public class Grid : Layout<View>
     static int Get(BindableObject b, string k, int d) => b.Attached.TryGetValue(k, out var v) ? (int)v : d;
     public static int GetRow(BindableObject b) => Get(b, "Grid.Row", 0);
     public static int GetColumn(BindableObject b) => Get(b, "Grid.Column", 0);
-    public static int GetRowSpan(BindableObject b) => Get(b, "Grid.RowSpan", 1);
-    public static int GetColumnSpan(BindableObject b) => Get(b, "Grid.ColumnSpan", 1);
     public static void SetRow(BindableObject b, int v) => b.Attached["Grid.Row"] = v;
     public static void SetColumn(BindableObject b, int v) => b.Attached["Grid.Column"] = v;
-    public static void SetRowSpan(BindableObject b, int v) => b.Attached["Grid.RowSpan"] = v;
-    public static void SetColumnSpan(BindableObject b, int v) => b.Attached["Grid.ColumnSpan"] = v;
 
     public interface IGridList<T> : IList<T> where T : View
     {
         void Add(View view, int left, int top);
-        void Add(View view, int left, int right, int top, int bottom);
     }
     sealed class GridList : ElementCollection<View>, IGridList<View>
     {
         public GridList(Grid g) : base(g) { }
         public void Add(View view, int left, int top) { SetColumn(view, left); SetRow(view, top); base.Add(view); }
-        public void Add(View view, int left, int right, int top, int bottom)
-        { SetColumn(view, left); SetRow(view, top); SetColumnSpan(view, Math.Max(1, right - left)); SetRowSpan(view, Math.Max(1, bottom - top)); base.Add(view); }
     }
 }
 
