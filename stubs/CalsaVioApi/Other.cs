@@ -25,11 +25,6 @@ namespace CalsaVioApi
                     type = "text/plain; charset=utf-8";
                     return Upload(path);
             }
-            if (seg.Length == 2 && seg[0] == "fotos" && File.Exists(Path.Combine(Uploads, Path.GetFileName(file))))
-            {
-                type = "image/jpeg";
-                return File.ReadAllBytes(Path.Combine(Uploads, Path.GetFileName(file)));
-            }
             if ((seg[0] == "print" && file.EndsWith(".html")) || (seg[0] == "services" && file.EndsWith(".aspx")))
             {
                 type = "text/html; charset=utf-8";
