@@ -99,6 +99,9 @@ public class AgendaOsTicketTests : PhoneTest
         Tap("[edit]");
         Type("editor:", "Dreno desentupido");
         Tap("SALVAR");
+        Do("answer Sim");
+        Has("Interação Salva!");
+        Do("answer Fechar");
         Has("== Ocorrencia ==", "Dreno desentupido");
         Tap("[door-closed]");
         Tap("Padaria");
@@ -115,13 +118,15 @@ public class AgendaOsTicketTests : PhoneTest
         Menu("Ocorrências");
         Tap("[edit]");
         Type("entry:", "cv1004");
+        Do("pick " + N("picker: Chamado") + " 1");
         Type("editor:", "Vazamento no dreno da recepção");
         Tap("SALVAR");
+        Do("answer Sim");
         Has("Ocorrência Cadastrada!");
         Do("answer Fechar");
         Assert.Matches(@"\[1\] row: [\d/]+ \| Hotel Bela Vista \(red\)", Screen);
         Tap("Hotel Bela Vista");
-        Has("CV1004 Split Cassete", "Pendente", "Vazamento no dreno da recepção");
+        Has("Reclamação", "CV1004 Split Cassete", "Pendente", "Vazamento no dreno da recepção");
     }
 
     [Fact]
@@ -137,17 +142,20 @@ public class AgendaOsTicketTests : PhoneTest
         Type("entry:", "CV2001");                          // another company's equipment
         Type("editor:", "Não liga");
         Tap("SALVAR");
+        Do("answer Sim");
         Has("Dados Incorretos!");
         Do("answer Fechar");
         Type("entry:", "CV1004");
         Type("editor:", " ");                              // no description
         Tap("SALVAR");
+        Do("answer Sim");
         Has("Dados Incorretos!");
         Do("answer Fechar");
         Back(1);
         Tap("Padaria");
         Tap("[edit]");
         Tap("SALVAR");                                     // empty interaction
+        Do("answer Sim");
         Has("Dados Incorretos!");
         Do("answer Fechar");
         Back(2);

@@ -83,13 +83,15 @@ namespace CalsaVioApi
             ["CalsaVioOcorrencias/FinalizarChamado"] = () => TicketSet(3),
             ["CalsaVioOcorrencias/ReabrirChamado"] = () => TicketSet(0),
             ["CalsaVioOcorrencias/TechNotification"] = () => Ticket() is JObject t ? Interact(t, Q("uuid"), "Técnico a caminho: " + S(User(Q("uuid")), "nome") + " está indo ao local.") : "error",
+            ["CalsaVioOcorrencias/Categorias"] = () => D["chamado_categorias"],
             ["CalsaVioOcorrencias/Save"] = () =>
             {
                 var e = EqByTag(Q("tag"));
-                if (e == null || Q("descricao").Trim() == "") return "error";
+                var c = D["chamado_categorias"].FirstOrDefault(k => S(k, "id") == Q("categoria_id"));
+                if (e == null || c == null || Q("descricao").Trim() == "") return "error";
                 int id = NextId("chamados");
-                Add("chamados", new JObject { ["id"] = id, ["bid"] = I(B, "bid"), ["cid"] = I(e, "cid"), ["eid"] = I(e, "id"), ["uid"] = I(B, "uid"), ["tipo_id"] = 1, ["categoria_id"] = 1,
-                    ["categoria"] = "Chamado", ["descricao"] = Q("descricao"), ["status"] = 0, ["rating"] = 0, ["data"] = Today, ["data_fim"] = "" });
+                Add("chamados", new JObject { ["id"] = id, ["bid"] = I(B, "bid"), ["cid"] = I(e, "cid"), ["eid"] = I(e, "id"), ["uid"] = I(B, "uid"), ["tipo_id"] = 1, ["categoria_id"] = I(c, "id"),
+                    ["categoria"] = S(c, "name"), ["descricao"] = Q("descricao"), ["status"] = 0, ["rating"] = 0, ["data"] = Today, ["data_fim"] = "" });
                 return id.ToString();
             },
             ["CalsaVioOcorrencias/SaveInteraction"] = () =>

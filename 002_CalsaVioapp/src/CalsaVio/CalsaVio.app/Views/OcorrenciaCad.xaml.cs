@@ -15,6 +15,7 @@ namespace CalsaVio.app.Views
         public FormField[] ocorrencia_fields = new FormField[]
         {
             new FormField { field_name = "tag", name = "Tag do Equipamento", type = "text" },
+            new FormField { field_name = "categoria_id", name = "Categoria", type = "dropdown", Source = Globals.UrlService + "CalsaVioOcorrencias/Categorias/0/0/0/0", SourcePost = "{bid:\"" + Globals.Auth.Bid + "\"}" },
             new FormField { field_name = "descricao", name = "Descrição", type = "textarea" }
         };
 
@@ -28,6 +29,9 @@ namespace CalsaVio.app.Views
 
         public async void Salvar_Clicked(object sender, EventArgs e)
         {
+            if (!await this.DisplayAlert("Confirmar", "Deseja Salvar essa ocorrência?", "Sim", "Não"))
+                return;
+
             JObject json = ocorrencia_form.Json();
             json.Add("uid", Globals.Auth.Id);
             json.Add("code", Globals.Auth.Cargo);

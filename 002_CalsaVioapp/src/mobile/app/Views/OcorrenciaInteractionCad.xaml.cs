@@ -30,6 +30,9 @@ namespace CalsaVio.app.Views
 
         public async void Salvar_Clicked(object sender, EventArgs e)
         {
+            if (!await this.DisplayAlert("Confirmar", "Deseja Salvar essa interação?", "Sim", "Não"))
+                return;
+
             JObject json = interacao_form.Json();
             json.Add("uid", Globals.Auth.Id);
             json.Add("code", Globals.Auth.Cargo);
@@ -45,7 +48,10 @@ namespace CalsaVio.app.Views
                     string json_response = await response.Content.ReadAsStringAsync();
 
                     if (JsonConvert.DeserializeObject<string>(json_response) != "error")
+                    {
+                        await this.DisplayAlert("Sucesso", "Interação Salva!", "Fechar");
                         await this.Navigation.PopAsync();
+                    }
                     else
                         await this.DisplayAlert("Erro", "Dados Incorretos!", "Fechar");
                 }
