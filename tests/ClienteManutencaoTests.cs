@@ -28,13 +28,6 @@ public class ClienteManutencaoTests : PhoneTest
         Alert("Deseja Salvar", "Sim");
         Alert(done, "Fechar");
     }
-    void Photos(params string[] files)
-    {
-        Taps("[camera]", "Selecionar Imagens");
-        Do("gallery " + string.Join(" ", files));
-        Tap("Enviar Imagens");
-        Do("answer OK");
-    }
     // an equipment's history as the client's screen shows it after scanning the equipment's QR code
     void ScanHistory(string tag)
     {

@@ -53,6 +53,16 @@ public abstract class PhoneTest : IDisposable
         Tap(item);
     }
 
+    // The photo picker: choose the files from the gallery and send them.
+    protected void Photos(params string[] files)
+    {
+        Tap("[camera]");
+        Tap("Selecionar Imagens");
+        Do("gallery " + string.Join(" ", files));
+        Tap("Enviar Imagens");
+        Do("answer OK");
+    }
+
     // A PNG on the phone's storage: the QR code of text, or a plain photo when text is null.
     protected static string Picture(string text = null)
     {

@@ -130,11 +130,7 @@ public class QrPmocEstoqueTests : PhoneTest
         Login();
         Scan("Estoque", "I0001");
         Assert.Contains("Gás R410A 11kg", Screen);
-        Tap("[camera]");
-        Tap("Selecionar Imagens");
-        Do("gallery " + Picture());
-        Tap("Enviar Imagens");
-        Do("answer OK");
+        Photos(Picture());
         Scan("Estoque", "P0001");                                // same estoque_id, other table: no photo
         Assert.Contains("[camera]", Screen);
         Scan("Estoque", "I0001");
