@@ -38,12 +38,10 @@ namespace Android.Content.Res
 
 namespace Android.Content.PM
 {
-    [Flags]
-    public enum PackageInfoFlags { Activities = 1, MetaData = 128 }
+    public enum PackageInfoFlags { }
 
     public class PackageInfo
     {
-        public string PackageName { get; set; }
         public string VersionName { get; set; }
         public int VersionCode { get; set; }
     }
@@ -63,7 +61,6 @@ namespace Android.Content.PM
                 throw new InvalidOperationException("NameNotFoundException: " + packageName);
             return new PackageInfo
             {
-                PackageName = packageName,
                 VersionName = Manifest.Attribute(AndroidNs + "versionName")?.Value,
                 VersionCode = int.TryParse(Manifest.Attribute(AndroidNs + "versionCode")?.Value, out var code) ? code : 0,
             };

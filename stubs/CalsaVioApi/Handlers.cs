@@ -111,7 +111,6 @@ namespace CalsaVioApi
         object Auth()
         {
             var u = Rows("users").FirstOrDefault(x => S(x, "login") == Q("login").Trim() && S(x, "senha") == Q("senha"));
-            if (u != null && Q("token") != "") u["token"] = Q("token");
             return new JObject
             {
                 ["Id"] = S(u, "id"), ["Bid"] = S(u, "bid"), ["Nome"] = S(u, "nome"), ["Acesso"] = S(u, "acesso"), ["Email"] = S(u, "email"),

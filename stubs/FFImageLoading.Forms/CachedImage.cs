@@ -6,7 +6,7 @@ using Xamarin.Forms.Internals;
 
 namespace FFImageLoading.Cache
 {
-    public enum CacheType { Memory, Disk, All, None }
+    public enum CacheType { Memory }
 }
 
 namespace FFImageLoading.Forms

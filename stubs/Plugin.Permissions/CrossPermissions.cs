@@ -13,22 +13,18 @@ namespace Plugin.Permissions
 
     public class PermissionsImplementation : IPermissions
     {
-        /// <summary>Permissions the phone's user refuses; every other one is granted.</summary>
-        public static readonly HashSet<Permission> Denied = new HashSet<Permission>();
-
-        public Task<PermissionStatus> CheckPermissionStatusAsync(Permission permission) =>
-            Task.FromResult(Denied.Contains(permission) ? PermissionStatus.Denied : PermissionStatus.Granted);
+        public Task<PermissionStatus> CheckPermissionStatusAsync(Permission permission) => Task.FromResult(PermissionStatus.Granted);
 
         public Task<Dictionary<Permission, PermissionStatus>> RequestPermissionsAsync(params Permission[] permissions) =>
-            Task.FromResult(permissions.Distinct().ToDictionary(p => p, p => Denied.Contains(p) ? PermissionStatus.Denied : PermissionStatus.Granted));
+            Task.FromResult(permissions.Distinct().ToDictionary(p => p, p => PermissionStatus.Granted));
     }
 }
 
 namespace Plugin.Permissions.Abstractions
 {
-    public enum Permission { Unknown, Photos, Storage }
+    public enum Permission { Photos, Storage }
 
-    public enum PermissionStatus { Denied, Disabled, Granted, Restricted, Unknown }
+    public enum PermissionStatus { Granted }
 
     public interface IPermissions
     {

@@ -1,6 +1,4 @@
 // Stands in for Rg.Plugins.Popup: PopupPage and PopupNavigation over the screen's popup layer.
-using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Stack = Xamarin.Forms.Internals.PopupStack;
@@ -14,7 +12,6 @@ namespace Rg.Plugins.Popup.Services
 {
     public static class PopupNavigation
     {
-        public static IReadOnlyList<Pages.PopupPage> PopupStack => Stack.Pages.OfType<Pages.PopupPage>().ToList();
         public static Task PushAsync(Pages.PopupPage page, bool animate = true) => Stack.Push(page);
         public static Task PopAsync(bool animate = true) => Stack.Pop();
     }

@@ -7,13 +7,12 @@ using Xamarin.Forms.Internals;
 
 namespace SkiaSharp.Views.Forms;
 
-public enum SKTouchAction { Entered, Pressed, Moved, Released, Cancelled, Exited, WheelChanged }
+public enum SKTouchAction { Pressed, Moved, Released, Cancelled }
 
 public class SKPaintSurfaceEventArgs : EventArgs
 {
-    public SKPaintSurfaceEventArgs(SKSurface surface, SKImageInfo info) { Surface = surface; Info = info; }
+    public SKPaintSurfaceEventArgs(SKSurface surface) { Surface = surface; }
     public SKSurface Surface { get; }
-    public SKImageInfo Info { get; }
 }
 
 public class SKTouchEventArgs : EventArgs
@@ -47,7 +46,7 @@ public class SKCanvasView : View, IDrawingSurface
             surface = SKSurface.Create(info);
         }
         painted = true;
-        OnPaintSurface(new SKPaintSurfaceEventArgs(surface, info));
+        OnPaintSurface(new SKPaintSurfaceEventArgs(surface));
         surface.Canvas.Flush();
     }
 

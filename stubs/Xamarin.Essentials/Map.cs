@@ -11,7 +11,7 @@ namespace Xamarin.Essentials
         public double Longitude { get; set; }
     }
 
-    public enum NavigationMode { None, Default, Bicycling, Driving, Transit, Walking }
+    public enum NavigationMode { None, Driving }
 
     public class MapLaunchOptions
     {

@@ -36,11 +36,10 @@ public class Button : View
     public int CornerRadius { get; set; }
     public Color BorderColor { get; set; }
     public ICommand Command { get; set; }
-    public object CommandParameter { get; set; }
     public event EventHandler Clicked;
     public void SendClicked()
     {
-        if (Command != null && Command.CanExecute(CommandParameter)) Command.Execute(CommandParameter);
+        if (Command != null && Command.CanExecute(null)) Command.Execute(null);
         Clicked?.Invoke(this, EventArgs.Empty);
     }
 }
@@ -56,11 +55,6 @@ public class InputView : View
     public string Placeholder { get => placeholder; set => Set(ref placeholder, value); }
     public Color PlaceholderColor { get; set; }
     public Color TextColor { get; set; }
-    public double FontSize { get; set; } = 14;
-    public FontAttributes FontAttributes { get; set; }
-    public string FontFamily { get; set; }
-    public TextAlignment HorizontalTextAlignment { get; set; }
-    public TextAlignment VerticalTextAlignment { get; set; }
     public event EventHandler<TextChangedEventArgs> TextChanged;
 }
 
@@ -75,20 +69,13 @@ public class Editor : InputView
 
 public class SearchBar : InputView
 {
-    public event EventHandler SearchButtonPressed;
-    public void OnSearchButtonPressed() => SearchButtonPressed?.Invoke(this, EventArgs.Empty);
 }
 
 public class Picker : View
 {
     int index = -1; IList source; BindingBase display; object selected; bool rebuilding;
     public Picker() { Items.CollectionChanged += (s, e) => { if (!rebuilding) Clamp(); }; }
-    public string Title { get; set; }
     public Color TextColor { get; set; }
-    public double FontSize { get; set; } = 14;
-    public FontAttributes FontAttributes { get; set; }
-    public string FontFamily { get; set; }
-    public TextAlignment HorizontalTextAlignment { get; set; }
     public ObservableCollection<string> Items { get; } = new ObservableCollection<string>();
     public IList ItemsSource
     {
@@ -148,23 +135,13 @@ public class Picker : View
 public class DatePicker : View
 {
     DateTime date = DateTime.Today;
-    public DateTime Date
-    {
-        get => date;
-        set { var old = date; if (Set(ref date, value.Date)) DateSelected?.Invoke(this, new DateChangedEventArgs(old, date)); }
-    }
-    public Color TextColor { get; set; }
-    public double FontSize { get; set; } = 14;
-    public FontAttributes FontAttributes { get; set; }
-    public string FontFamily { get; set; }
-    public event EventHandler<DateChangedEventArgs> DateSelected;
+    public DateTime Date { get => date; set => Set(ref date, value.Date); }
 }
 
 public class CheckBox : View
 {
     bool isChecked;
     public bool IsChecked { get => isChecked; set { if (Set(ref isChecked, value)) CheckedChanged?.Invoke(this, new CheckedChangedEventArgs(value)); } }
-    public Color Color { get; set; }
     public event EventHandler<CheckedChangedEventArgs> CheckedChanged;
 }
 
@@ -173,8 +150,6 @@ public class RadioButton : View
     bool isChecked; string group;
     public object Content { get; set; }
     public object Value { get; set; }
-    public Color TextColor { get; set; }
-    public double FontSize { get; set; } = 14;
     public string GroupName { get => group; set => group = value; }
     public bool IsChecked
     {
@@ -184,22 +159,18 @@ public class RadioButton : View
             if (!Set(ref isChecked, value)) return;
             if (value && group != null && Parent is Layout l)
                 foreach (var r in l.ChildViews().OfType<RadioButton>()) if (r != this && r.group == group) r.IsChecked = false;
-            CheckedChanged?.Invoke(this, new CheckedChangedEventArgs(value));
         }
     }
-    public event EventHandler<CheckedChangedEventArgs> CheckedChanged;
 }
 
 public class ActivityIndicator : View
 {
     public bool IsRunning { get; set; }
-    public Color Color { get; set; }
 }
 
 public class BoxView : View
 {
     public Color Color { get; set; }
-    public double CornerRadius { get; set; }
 }
 
 public abstract class ImageSource : Element
@@ -208,7 +179,6 @@ public abstract class ImageSource : Element
     public static ImageSource FromUri(Uri uri) => new UriImageSource { Uri = uri };
     public static implicit operator ImageSource(string source) =>
         source == null ? null : Uri.TryCreate(source, UriKind.Absolute, out var u) && u.Scheme.StartsWith("http") ? FromUri(u) : FromFile(source);
-    public static implicit operator ImageSource(Uri uri) => uri == null ? null : FromUri(uri);
     internal abstract string Describe();
     public override string ToString() => Describe();
 }
@@ -216,7 +186,6 @@ public sealed class FileImageSource : ImageSource
 {
     public string File { get; set; }
     internal override string Describe() => File;
-    public static implicit operator FileImageSource(string file) => new FileImageSource { File = file };
 }
 public sealed class UriImageSource : ImageSource
 {
@@ -230,14 +199,11 @@ public class Image : View
 {
     ImageSource source;
     public ImageSource Source { get => source; set => Set(ref source, value); }
-    public Aspect Aspect { get; set; }
-    public bool IsOpaque { get; set; }
 }
 
 public abstract class WebViewSource : BindableObject
 {
     public static implicit operator WebViewSource(string url) => new UrlWebViewSource { Url = url };
-    public static implicit operator WebViewSource(Uri url) => new UrlWebViewSource { Url = url?.AbsoluteUri };
 }
 public class UrlWebViewSource : WebViewSource { public string Url { get; set; } }
 public class HtmlWebViewSource : WebViewSource { public string Html { get; set; } }

@@ -23,7 +23,6 @@ public class BindableObject : INotifyPropertyChanged
     internal readonly Dictionary<string, object> Attached = new Dictionary<string, object>();
     readonly Dictionary<string, BindingExpression> bindings = new Dictionary<string, BindingExpression>();
     public event PropertyChangedEventHandler PropertyChanged;
-    public event EventHandler BindingContextChanged;
 
     public object BindingContext
     {
@@ -37,15 +36,11 @@ public class BindableObject : INotifyPropertyChanged
     internal void ContextChanged()
     {
         foreach (var b in bindings.Values.ToList()) b.Apply();
-        OnBindingContextChanged();
-        BindingContextChanged?.Invoke(this, EventArgs.Empty);
         foreach (var c in LogicalChildren.ToList()) if (c != null && !c.HasOwnContext) c.ContextChanged();
     }
-    protected virtual void OnBindingContextChanged() { }
 
     protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
     {
-        if (propertyName != null && bindings.TryGetValue(propertyName, out var b)) b.TargetChanged();
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
     protected bool Set<T>(ref T field, T value, [CallerMemberName] string name = null)
@@ -61,23 +56,14 @@ public class BindableObject : INotifyPropertyChanged
         var e = new BindingExpression(this, p, (Binding)binding);
         bindings[propertyName] = e; e.Apply();
     }
-    public void SetBinding(BindableProperty property, BindingBase binding) => SetBinding(property.PropertyName, binding);
 }
 
-public enum BindingMode { Default, TwoWay, OneWay }
-
-public abstract class BindingBase
-{
-    public BindingMode Mode { get; set; }
-    public string StringFormat { get; set; }
-}
+public abstract class BindingBase { }
 
 public sealed class Binding : BindingBase
 {
-    public Binding() { }
     public Binding(string path) { Path = path; }
     public string Path { get; set; } = ".";
-    public object Source { get; set; }
     internal string[] Parts => string.IsNullOrWhiteSpace(Path) || Path.Trim() == "." ? new string[0] : Path.Trim().Split('.').Select(x => x.Trim()).ToArray();
 
     // the objects along the path (source first); the last one is the value when the list is complete
@@ -109,7 +95,7 @@ internal sealed class BindingExpression
     readonly List<INotifyPropertyChanged> watched = new List<INotifyPropertyChanged>();
     bool applying;
     public BindingExpression(BindableObject t, PropertyInfo p, Binding b) { target = t; prop = p; binding = b; }
-    object Source => binding.Source ?? target.BindingContext;
+    object Source => target.BindingContext;
 
     public void Apply()
     {
@@ -117,7 +103,6 @@ internal sealed class BindingExpression
         var chain = binding.Walk(Source);
         foreach (var n in chain.Take(binding.Parts.Length).OfType<INotifyPropertyChanged>()) { n.PropertyChanged += OnSourceChanged; watched.Add(n); }
         if (!binding.TryRead(Source, out var v) || !prop.CanWrite) return;
-        if (binding.StringFormat != null) v = string.Format(CultureInfo.CurrentCulture, binding.StringFormat, v);
         object c;
         try { c = Xaml.XamlConvert.To(v, prop.PropertyType); } catch { return; }
         applying = true;
@@ -125,18 +110,6 @@ internal sealed class BindingExpression
     }
     public void Unwatch() { foreach (var n in watched) n.PropertyChanged -= OnSourceChanged; watched.Clear(); }
     void OnSourceChanged(object s, PropertyChangedEventArgs e) { if (!applying) Apply(); }
-
-    // two-way: the view's value goes back to the source
-    public void TargetChanged()
-    {
-        if (applying || binding.Mode != BindingMode.TwoWay || binding.Parts.Length == 0) return;
-        var chain = binding.Walk(Source);
-        if (chain.Count < binding.Parts.Length || chain[binding.Parts.Length - 1] is not object o) return;
-        var p = o.GetType().GetProperty(binding.Parts[^1]);
-        if (p == null || !p.CanWrite) return;
-        applying = true;
-        try { p.SetValue(o, Xaml.XamlConvert.To(prop.GetValue(target), p.PropertyType)); } catch { } finally { applying = false; }
-    }
 }
 
 public class Element : BindableObject
@@ -145,18 +118,13 @@ public class Element : BindableObject
     public Element Parent
     {
         get => parent;
-        set { if (parent == value) return; parent = value; OnParentSet(); if (!HasOwnContext) ContextChanged(); }
+        set { if (parent == value) return; parent = value; if (!HasOwnContext) ContextChanged(); }
     }
-    protected virtual void OnParentSet() { }
     internal override object InheritedContext => parent?.BindingContext;
     internal static IEnumerable<Element> One(Element e) { if (e != null) yield return e; }
 }
 
-public class ResourceDictionary : Dictionary<string, object>
-{
-    internal readonly List<Style> Implicit = new List<Style>();
-    public void Add(Style style) { Implicit.Add(style); }
-}
+public class ResourceDictionary : Dictionary<string, object> { }
 
 public class Setter
 {
@@ -166,7 +134,6 @@ public class Setter
 
 public class Style
 {
-    public Style() { }
     public Style(Type targetType) { TargetType = targetType; }
     public Type TargetType { get; set; }
     public IList<Setter> Setters { get; } = new List<Setter>();
@@ -244,14 +211,8 @@ public interface IGestureRecognizer { }
 
 public class TapGestureRecognizer : Element, IGestureRecognizer
 {
-    public System.Windows.Input.ICommand Command { get; set; }
-    public object CommandParameter { get; set; }
     public event EventHandler Tapped;
-    internal void SendTapped(View v)
-    {
-        if (Command != null && Command.CanExecute(CommandParameter)) Command.Execute(CommandParameter);
-        Tapped?.Invoke(v, new TappedEventArgs(CommandParameter));
-    }
+    internal void SendTapped(View v) => Tapped?.Invoke(v, new TappedEventArgs(null));
 }
 
 
@@ -267,8 +228,6 @@ public struct Color : IEquatable<Color>
     public static Color Default => default;
     public static Color FromRgba(double r, double g, double b, double a) => new Color(r, g, b, a);
     public static Color FromRgba(int r, int g, int b, int a) => new Color(r / 255.0, g / 255.0, b / 255.0, a / 255.0);
-    public static Color FromRgb(double r, double g, double b) => new Color(r, g, b);
-    public static Color FromRgb(int r, int g, int b) => FromRgba(r, g, b, 255);
     public static Color FromHex(string hex)
     {
         var h = (hex ?? "").Trim().TrimStart('#');
@@ -289,10 +248,6 @@ public struct Color : IEquatable<Color>
     public static Color Transparent => new Color(1, 1, 1, 0);
     public static Color White => new Color(1, 1, 1);
     public static Color Black => new Color(0, 0, 0);
-    public static Color Red => FromRgb(255, 0, 0);
-    public static Color Green => FromRgb(0, 128, 0);
-    public static Color Orange => FromRgb(255, 165, 0);
-    public static Color Gray => FromRgb(128, 128, 128);
     internal static bool TryNamed(string name, out Color c)
     {
         var p = typeof(Color).GetProperty(name, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
@@ -331,18 +286,16 @@ public struct LayoutOptions
 {
     public LayoutAlignment Alignment { get; set; } public bool Expands { get; set; }
     public LayoutOptions(LayoutAlignment a, bool e) { Alignment = a; Expands = e; }
-    public static readonly LayoutOptions Start = new LayoutOptions(LayoutAlignment.Start, false), Center = new LayoutOptions(LayoutAlignment.Center, false),
+    public static readonly LayoutOptions Center = new LayoutOptions(LayoutAlignment.Center, false),
         End = new LayoutOptions(LayoutAlignment.End, false), Fill = new LayoutOptions(LayoutAlignment.Fill, false),
-        StartAndExpand = new LayoutOptions(LayoutAlignment.Start, true), CenterAndExpand = new LayoutOptions(LayoutAlignment.Center, true),
-        EndAndExpand = new LayoutOptions(LayoutAlignment.End, true), FillAndExpand = new LayoutOptions(LayoutAlignment.Fill, true);
+        FillAndExpand = new LayoutOptions(LayoutAlignment.Fill, true);
 }
 
-[Flags] public enum FontAttributes { None = 0, Bold = 1, Italic = 2 }
+[Flags] public enum FontAttributes { None = 0, Bold = 1 }
 public enum TextAlignment { Start, Center, End }
 public enum NamedSize { Default, Micro, Small, Medium, Large }
 public enum ScrollToPosition { MakeVisible, Start, Center, End }
 public enum StackOrientation { Vertical, Horizontal }
-public enum ScrollOrientation { Vertical, Horizontal, Both, Neither }
 public enum SeparatorVisibility { Default, None }
 public enum Aspect { AspectFit, AspectFill, Fill }
 
@@ -367,10 +320,5 @@ public class ItemVisibilityEventArgs : EventArgs
 {
     public ItemVisibilityEventArgs(object item, int itemIndex) { Item = item; ItemIndex = itemIndex; }
     public object Item { get; } public int ItemIndex { get; }
-}
-public class DateChangedEventArgs : EventArgs
-{
-    public DateChangedEventArgs(DateTime oldDate, DateTime newDate) { OldDate = oldDate; NewDate = newDate; }
-    public DateTime OldDate { get; } public DateTime NewDate { get; }
 }
 public class TappedEventArgs : EventArgs { public TappedEventArgs(object parameter) { Parameter = parameter; } public object Parameter { get; } }

@@ -161,8 +161,6 @@ public class ScrollView : Layout
         get => content;
         set { if (content == value) return; if (content?.Parent == this) content.Parent = null; content = value; if (value != null) value.Parent = this; OnPropertyChanged(); }
     }
-    public ScrollOrientation Orientation { get; set; }
-    public Task ScrollToAsync(double x, double y, bool animated) => Task.CompletedTask;
     public Task ScrollToAsync(Element element, ScrollToPosition position, bool animated) => Task.CompletedTask;
     internal override IEnumerable<View> ChildViews() { if (content != null) yield return content; }
     internal override void RemoveChild(Element e) { if (e == content) Content = null; }
@@ -171,19 +169,12 @@ public class ScrollView : Layout
 // ---- templates and cells ----
 public class DataTemplate
 {
-    public DataTemplate() { }
-    public DataTemplate(Type type) { LoadTemplate = () => Activator.CreateInstance(type); }
     public DataTemplate(Func<object> loadTemplate) { LoadTemplate = loadTemplate; }
     public Func<object> LoadTemplate { get; set; }
     public object CreateContent() => LoadTemplate?.Invoke();
 }
 
-public abstract class Cell : Element
-{
-    public event EventHandler Tapped, Appearing;
-    internal void SendTapped() => Tapped?.Invoke(this, EventArgs.Empty);
-    internal void SendAppearing() => Appearing?.Invoke(this, EventArgs.Empty);
-}
+public abstract class Cell : Element { }
 
 [ContentProperty("View")]
 public class ViewCell : Cell
@@ -226,7 +217,6 @@ public class ListView : View
 
     internal void Tap(Row row)
     {
-        row.Cell?.SendTapped();
         SelectedItem = row.Item;
     }
 
@@ -280,7 +270,6 @@ public class ListView : View
         foreach (var r in old) if (r.Cell?.Parent == this) r.Cell.Parent = null;
         foreach (var r in fresh)
         {
-            r.Cell.SendAppearing();
             ItemAppearing?.Invoke(this, new ItemVisibilityEventArgs(r.Item, r.Index));
         }
     }
@@ -293,7 +282,7 @@ public class ToolbarItem : Element
     public void Activate() => Clicked?.Invoke(this, EventArgs.Empty);
 }
 
-public enum ConstraintType { RelativeToParent, RelativeToView, Constant }
+public enum ConstraintType { RelativeToParent }
 public sealed class ConstraintExpression
 {
     public ConstraintType Type { get; set; }
@@ -302,7 +291,6 @@ public sealed class ConstraintExpression
     public double Constant { get; set; }
     public Constraint ProvideValue(IServiceProvider sp)
     {
-        if (Type == ConstraintType.Constant) return Constraint.Constant(Constant);
         var p = Property; double f = Factor, c = Constant;
         return Constraint.RelativeToParent(r => (p == "Width" ? r.Width : p == "Height" ? r.Height : p == "X" ? r.X : p == "Y" ? r.Y : 0) * f + c);
     }

@@ -44,7 +44,6 @@ public static class MainThread
     static Loop loop;
     static int userWaits;
     static readonly object startGate = new object();
-    public static event Action<Exception> Crashed;
     public static Exception Crash { get; private set; }
     public static bool IsMainThread => loop != null && Thread.CurrentThread == loop.Thread;
 
@@ -66,7 +65,6 @@ public static class MainThread
         if (l == null) return;
         lock (l.Gate) { if (l.Stopped) return; l.Stopped = true; l.Queue.Clear(); Monitor.PulseAll(l.Gate); }
         Crash = e;
-        try { Crashed?.Invoke(e); } catch { }
     }
 
     public static void Post(Action action)

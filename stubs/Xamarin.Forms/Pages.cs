@@ -32,16 +32,10 @@ public class Application : Element
 
 public interface INavigation
 {
-    IReadOnlyList<Page> NavigationStack { get; }
-    IReadOnlyList<Page> ModalStack { get; }
     Task PushAsync(Page page);
-    Task PushAsync(Page page, bool animated);
     Task<Page> PopAsync();
-    Task<Page> PopAsync(bool animated);
     Task PushModalAsync(Page page);
-    Task PushModalAsync(Page page, bool animated);
     Task<Page> PopModalAsync();
-    Task<Page> PopModalAsync(bool animated);
 }
 
 sealed class PageNavigation : INavigation
@@ -59,21 +53,15 @@ sealed class PageNavigation : INavigation
         }
     }
     static List<Page> Modals => Application.Current?.Modals ?? new List<Page>();
-    public IReadOnlyList<Page> NavigationStack { get { try { return Nav.Stack.ToList(); } catch (InvalidOperationException) { return new List<Page>(); } } }
-    public IReadOnlyList<Page> ModalStack => Modals.ToList();
     public Task PushAsync(Page p) => Nav.PushAsync(p);
-    public Task PushAsync(Page p, bool animated) => Nav.PushAsync(p);
     public Task<Page> PopAsync() => Nav.PopAsync();
-    public Task<Page> PopAsync(bool animated) => Nav.PopAsync();
-    public Task PushModalAsync(Page p) => PushModalAsync(p, true);
-    public Task PushModalAsync(Page p, bool animated)
+    public Task PushModalAsync(Page p)
     {
         var app = Application.Current ?? throw new InvalidOperationException("No Application");
         app.Modals.Add(p); p.Parent = app; Visibility.Update();
         return Task.CompletedTask;
     }
-    public Task<Page> PopModalAsync() => PopModalAsync(true);
-    public Task<Page> PopModalAsync(bool animated)
+    public Task<Page> PopModalAsync()
     {
         var m = Modals;
         if (m.Count == 0) return Task.FromResult<Page>(null);
@@ -88,17 +76,16 @@ public class Page : VisualElement
     string title; INavigation nav;
     public string Title { get => title; set => Set(ref title, value); }
     public ImageSource BackgroundImageSource { get; set; }
-    public Thickness Padding { get; set; }
     public IList<ToolbarItem> ToolbarItems { get; }
     public INavigation Navigation => nav ??= new PageNavigation(this);
     public Page() { ToolbarItems = new ElementCollection<ToolbarItem>(this); }
-    public event EventHandler Appearing, Disappearing;
+    public event EventHandler Disappearing;
     protected virtual void OnAppearing() { }
     protected virtual void OnDisappearing() { }
     protected virtual bool OnBackButtonPressed() => false;
     public bool SendBackButtonPressed() => OnBackButtonPressed();
     internal bool Shown; internal NavigationPage PoppedFrom;
-    public void SendAppearing() { if (Shown) return; Shown = true; OnAppearing(); Appearing?.Invoke(this, EventArgs.Empty); }
+    public void SendAppearing() { if (Shown) return; Shown = true; OnAppearing(); }
     public void SendDisappearing() { if (!Shown) return; Shown = false; OnDisappearing(); Disappearing?.Invoke(this, EventArgs.Empty); }
 
     public Task DisplayAlert(string title, string message, string cancel) => Alert.Show(title, message, null, cancel);
@@ -120,15 +107,12 @@ public class ContentPage : Page
 public class NavigationPage : Page
 {
     internal readonly List<Page> Stack = new List<Page>();
-    public NavigationPage() { }
     public NavigationPage(Page root) { Push(root); }
     public Page CurrentPage => Stack.LastOrDefault();
     internal override IEnumerable<Element> LogicalChildren => Stack;
     void Push(Page p) { if (p == null) throw new ArgumentNullException(nameof(p)); Stack.Add(p); p.Parent = this; }
     public Task PushAsync(Page page) { Push(page); Visibility.Update(); return Task.CompletedTask; }
-    public Task PushAsync(Page page, bool animated) => PushAsync(page);
-    public Task<Page> PopAsync() => PopAsync(true);
-    public Task<Page> PopAsync(bool animated)
+    public Task<Page> PopAsync()
     {
         if (Stack.Count <= 1) return Task.FromResult<Page>(null);
         var p = Stack[^1]; Stack.RemoveAt(Stack.Count - 1); Visibility.Update(); p.Parent = null;

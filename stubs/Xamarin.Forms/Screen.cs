@@ -128,7 +128,7 @@ public static class Screen
             case Editor ed: Line(Add("input", ed), $"editor{(string.IsNullOrEmpty(ed.Placeholder) ? "" : " \"" + Txt(ed.Placeholder) + "\"")}: {Input(ed)}"); return;
             case Picker p:
                 var opts = p.Items.Take(40).Select((x, i) => i + "=" + Txt(x)).ToList();
-                Line(Add("picker", p), $"picker{(string.IsNullOrEmpty(p.Title) ? "" : " \"" + Txt(p.Title) + "\"")}: {(p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? Txt(p.Items[p.SelectedIndex]) : "(none)")}"
+                Line(Add("picker", p), $"picker: {(p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? Txt(p.Items[p.SelectedIndex]) : "(none)")}"
                     + " {" + string.Join(", ", opts) + (p.Items.Count > 40 ? ", ..." : "") + "}" + (p.IsEnabled ? "" : " (disabled)"));
                 return;
             case DatePicker d: Line(Add("date", d), "date: " + d.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)); return;
@@ -274,7 +274,6 @@ public static class Screen
                 case "type":
                     if (!(t.El is InputView iv)) return "[" + n + "] is not a text field";
                     iv.Focus(); iv.Text = rest; iv.Unfocus();
-                    if (iv is SearchBar sb2) sb2.OnSearchButtonPressed();
                     return null;
                 case "pick":
                     if (!(t.El is Picker p)) return "[" + n + "] is not a picker";

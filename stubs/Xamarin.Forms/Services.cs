@@ -11,7 +11,7 @@ namespace Xamarin.Forms;
 
 public static class Device
 {
-    public const string Android = "Android", iOS = "iOS", UWP = "UWP", macOS = "macOS";
+    public const string Android = "Android";
     public static string RuntimePlatform => Android;
     public static void BeginInvokeOnMainThread(Action action) => Internals.MainThread.Post(action);
 }
@@ -27,7 +27,6 @@ public static class DependencyService
     static readonly Dictionary<Type, Type> types = new Dictionary<Type, Type>();
     static readonly Dictionary<Type, object> instances = new Dictionary<Type, object>();
     static readonly object gate = new object();
-    public static void Register<T>() where T : class => Register<T, T>();
     public static void Register<TInterface, TImpl>() where TInterface : class where TImpl : class, TInterface
     { lock (gate) { types[typeof(TInterface)] = typeof(TImpl); instances.Remove(typeof(TInterface)); } }
     public static T Get<T>() where T : class
@@ -61,9 +60,7 @@ public class MessagingCenter
         => Add(subscriber, message, typeof(TSender), null, source, (s, a) => callback((TSender)s));
     public static void Subscribe<TSender, TArgs>(object subscriber, string message, Action<TSender, TArgs> callback, TSender source = null) where TSender : class
         => Add(subscriber, message, typeof(TSender), typeof(TArgs), source, (s, a) => callback((TSender)s, (TArgs)a));
-    public static void Unsubscribe<TSender>(object subscriber, string message) where TSender : class => Remove(subscriber, message, typeof(TSender), null);
     public static void Unsubscribe<TSender, TArgs>(object subscriber, string message) where TSender : class => Remove(subscriber, message, typeof(TSender), typeof(TArgs));
-    public static void Send<TSender>(TSender sender, string message) where TSender : class => Deliver(sender, typeof(TSender), message, null, null);
     internal static void Clear() { lock (subs) subs.Clear(); }
     public static void Send<TSender, TArgs>(TSender sender, string message, TArgs args) where TSender : class => Deliver(sender, typeof(TSender), message, typeof(TArgs), args);
 }

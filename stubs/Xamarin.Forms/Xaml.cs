@@ -11,7 +11,7 @@ using NS = Xamarin.Forms.NamedSize;
 
 namespace Xamarin.Forms.Xaml;
 
-public enum XamlCompilationOptions { Skip = 1, Compile = 2 }
+public enum XamlCompilationOptions { Compile = 2 }
 
 [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class, Inherited = false)]
 public sealed class XamlCompilationAttribute : Attribute
@@ -155,13 +155,11 @@ public static class XamlLoader
         if (n == XNs)
             return name switch
             {
-                "String" => typeof(string), "Double" => typeof(double), "Int32" => typeof(int), "Boolean" => typeof(bool),
-                "Single" => typeof(float), "Int64" => typeof(long), "Object" => typeof(object), "Char" => typeof(char), "TimeSpan" => typeof(TimeSpan),
+                "String" => typeof(string), "Double" => typeof(double),
                 _ => throw new XamlParseException("Unknown x:" + name)
             };
         string full = n == FormsNs || n == "" ? "Xamarin.Forms." + name
-            : n.StartsWith("clr-namespace:") ? n.Substring(14).Split(';')[0] + "." + name
-            : n.StartsWith("using:") ? n.Substring(6) + "." + name : null;
+            : n.StartsWith("clr-namespace:") ? n.Substring(14).Split(';')[0] + "." + name : null;
         if (full == null) throw new XamlParseException("Unknown xmlns " + n);
         var asm = n.Split(';').Select(x => x.Trim()).FirstOrDefault(x => x.StartsWith("assembly="))?.Substring(9);
         return FindType(full, asm) ?? (n == FormsNs ? FindType("Xamarin.Forms." + name + "`1") : null) ?? throw new XamlParseException("Type not found: " + full);
@@ -198,12 +196,6 @@ sealed class Scope
         if (app != null && app.TryGetValue(key, out v)) return true;
         v = null; return false;
     }
-    public IEnumerable<Style> Implicit(Type t)
-    {
-        var l = new List<Style>();
-        for (var s = this; s != null; s = s.Parent) { var d = s.Dict(); if (d != null) l.AddRange(d.Implicit.Where(st => st.TargetType == t)); }
-        return Enumerable.Reverse(l);
-    }
 }
 
 sealed class Builder
@@ -220,13 +212,7 @@ sealed class Builder
     public object Create(XElement el, Scope scope)
     {
         var ln = el.Name.LocalName;
-        if (el.Name.Namespace == X)
-        {
-            if (ln == "Null") return null;
-            var tt = XamlLoader.Resolve(X, ln);
-            return XamlConvert.FromString(el.Value, tt);
-        }
-        if (ln == "OnPlatform" || ln == "OnIdiom") return OnPlatformElement(el, scope);
+        if (ln == "OnPlatform") return OnPlatformElement(el, scope);
         var type = XamlLoader.Resolve(el.Name.Namespace, ln);
         if (type == typeof(DataTemplate))
         {
@@ -254,15 +240,7 @@ sealed class Builder
     {
         var targ = (string)el.Attribute(X + "TypeArguments");
         var t = targ == null ? typeof(string) : XamlLoader.ResolvePrefixed(el, targ);
-        var raw = (string)el.Attribute("Android") ?? (string)el.Attribute("Phone") ?? (string)el.Attribute("Default");
-        if (raw == null)
-        {
-            var on = el.Elements().FirstOrDefault(c => c.Name.LocalName == "On" && ((string)c.Attribute("Platform") ?? "").Split(',').Any(p => p.Trim() == "Android"));
-            if (on == null) return t.IsValueType ? Activator.CreateInstance(t) : null;
-            var vAttr = on.Attribute("Value");
-            if (vAttr != null) raw = vAttr.Value;
-            else return XamlConvert.To(Create(on.Elements().First(), scope), t);
-        }
+        var raw = (string)el.Attribute("Android");
         return XamlConvert.To(Value(raw, el, scope, t), t);
     }
 
@@ -284,19 +262,15 @@ sealed class Builder
     // evaluates an attribute value: markup extension or plain string (converted later)
     object Value(string raw, XElement el, Scope scope, Type target)
     {
-        if (raw.StartsWith("{}")) return raw.Substring(2);
         if (!raw.StartsWith("{")) return raw;
         var m = Markup.Parse(raw);
         var name = m.Name.Contains(':') ? m.Name.Substring(m.Name.IndexOf(':') + 1) : m.Name;
         if (name.EndsWith("Extension")) name = name.Substring(0, name.Length - 9);
         string Arg(string k, string pos = null) => m.Named.TryGetValue(k, out var v) ? v : pos;
-        object Sub(string v, Type t) => v == null ? null : Value(v, el, scope, t);
         switch (name)
         {
             case "Binding":
-                var b = new Binding(Arg("Path", m.Positional.FirstOrDefault() ?? ".")) { StringFormat = Arg("StringFormat"), Source = Sub(Arg("Source"), typeof(object)) };
-                if (Arg("Mode") is string mode) b.Mode = Enum.Parse<BindingMode>(mode, true);
-                return b;
+                return new Binding(Arg("Path", m.Positional.FirstOrDefault() ?? "."));
             case "StaticResource":
                 var key = Arg("Key", m.Positional.FirstOrDefault());
                 return scope != null && scope.TryFind(key, out var r) ? r : throw new XamlParseException("StaticResource not found for key " + key);
@@ -306,13 +280,6 @@ sealed class Builder
             case "OnPlatform":
                 var pv = Arg("Android") ?? Arg("Default");
                 return pv == null ? null : XamlConvert.To(Value(pv, el, scope, target), target);
-            case "Static":
-                var member = Arg("Member", m.Positional.FirstOrDefault());
-                var dot = member.LastIndexOf('.');
-                var st = XamlLoader.ResolvePrefixed(el, member.Substring(0, dot));
-                var mn = member.Substring(dot + 1);
-                return (object)st.GetField(mn, BindingFlags.Public | BindingFlags.Static)?.GetValue(null) ?? st.GetProperty(mn, BindingFlags.Public | BindingFlags.Static)?.GetValue(null);
-            case "Null": return null;
             default: throw new XamlParseException("Unsupported markup extension " + m.Name);
         }
     }
@@ -354,7 +321,6 @@ sealed class Builder
     public void Fill(object obj, XElement el, Scope scope)
     {
         var inner = obj is VisualElement ve ? new Scope(() => ve.Resources, scope) : obj is Application app ? new Scope(() => app.Resources, scope) : obj is ResourceDictionary rdo ? new Scope(() => rdo, scope) : scope;
-        if (obj is VisualElement v0) foreach (var st in inner.Implicit(obj.GetType())) v0.Style = st;
         var name = (string)el.Attribute(X + "Name");
         if (name != null) Names[name] = obj;
         // Style first, so explicit attributes win
@@ -385,7 +351,7 @@ sealed class Builder
                 if (p == null) { SetAttached(obj, ln.Substring(0, dot), pname, Create(c.Elements().First(), inner), el); continue; }
                 var values = c.Elements().Select(x => Create(x, inner)).ToList();
                 var cur = p.GetValue(obj);
-                if (cur is ResourceDictionary rd && values.Count == 1 && values[0] is ResourceDictionary nd) { foreach (var kv in nd) rd[kv.Key] = kv.Value; rd.Implicit.AddRange(nd.Implicit); }
+                if (cur is ResourceDictionary rd && values.Count == 1 && values[0] is ResourceDictionary nd) { foreach (var kv in nd) rd[kv.Key] = kv.Value; }
                 else if (cur is ResourceDictionary rd2) AddAll(rd2, c.Elements(), inner);
                 else if (cur is IList l && !(values.Count == 1 && p.PropertyType.IsInstanceOfType(values[0]) && p.CanWrite)) foreach (var v in values) l.Add(v);
                 else if (values.Count == 1) SetMember(obj, pname, values[0], el);
@@ -403,7 +369,7 @@ sealed class Builder
         {
             var key = (string)c.Attribute(X + "Key");
             var v = Create(c, scope);
-            if (key != null) d[key] = v; else if (v is Style s) d.Add(s); else throw new XamlParseException("Resource without x:Key");
+            if (key != null) d[key] = v; else throw new XamlParseException("Resource without x:Key");
         }
     }
 
