@@ -39,7 +39,10 @@ public class AgendaOsTicketTests : PhoneTest
         Has("CV1001 - Salão", "CV1002 - Cozinha");
         Tap("CV1002");
         Has("Ocorrência", "Preventiva");
-        Tap("Corretiva");
+        Tap("Buscar");
+        Type("search:", "Corretiva");
+        Assert.DoesNotContain("Preventiva", Screen);       // the search keeps the corrective rows only
+        Tap("- Corretiva");
         Has("Manutenção Corretiva", "descricao Filtro quebrado", "Peça Filtro de ar / Carrier / F-36");
         Back(3);
         Tap("EQUIPAMENTOS (Outros)");
@@ -98,7 +101,7 @@ public class AgendaOsTicketTests : PhoneTest
         Has("Técnico a caminho: Carlos Andrade está indo ao local.");
         Tap("[edit]");
         Type("editor:", "Dreno desentupido");
-        Tap("SALVAR");
+        Tap("[save]");
         Do("answer Sim");
         Has("Interação Salva!");
         Do("answer Fechar");
@@ -120,7 +123,7 @@ public class AgendaOsTicketTests : PhoneTest
         Type("entry:", "cv1004");
         Do("pick " + N("picker: Chamado") + " 1");
         Type("editor:", "Vazamento no dreno da recepção");
-        Tap("SALVAR");
+        Tap("[save]");
         Do("answer Sim");
         Has("Ocorrência Cadastrada!");
         Do("answer Fechar");
@@ -141,20 +144,20 @@ public class AgendaOsTicketTests : PhoneTest
         Tap("[edit]");
         Type("entry:", "CV2001");                          // another company's equipment
         Type("editor:", "Não liga");
-        Tap("SALVAR");
+        Tap("[save]");
         Do("answer Sim");
         Has("Dados Incorretos!");
         Do("answer Fechar");
         Type("entry:", "CV1004");
         Type("editor:", " ");                              // no description
-        Tap("SALVAR");
+        Tap("[save]");
         Do("answer Sim");
         Has("Dados Incorretos!");
         Do("answer Fechar");
         Back(1);
         Tap("Padaria");
         Tap("[edit]");
-        Tap("SALVAR");                                     // empty interaction
+        Tap("[save]");                                     // empty interaction
         Do("answer Sim");
         Has("Dados Incorretos!");
         Do("answer Fechar");

@@ -46,8 +46,10 @@ public class ClienteManutencaoTests : PhoneTest
         Photos(Picture(), Picture());
         Save("Manutenção Salva!");
 
-        Taps("CV1001", "tab: Corretiva", "Filtros", "Houve substituição de peças");
+        Taps("CV1001", "tab: Corretiva", "Houve substituição de peças");
         Type("entry:", "Filtro F-12");
+        Tap("Filtros");   // a problem place ticked after the part keeps the part
+        Assert.Contains("entry: Filtro F-12", Screen);
         Taps("[plus]", "[save]");
         Do("answer Sim");
         Alert("O nome da peça não pode ficar em branco!", "Fechar");

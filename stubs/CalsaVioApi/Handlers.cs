@@ -46,7 +46,7 @@ namespace CalsaVioApi
             ["CalsaVioManutencao/"] = () => Q("tipo") == "0" || Q("tipo") == "1" ? SaveMan(I(B, "tipo")) : "error",
             ["CalsaVioManutencao/SaveLavagem"] = () => SaveMan(6),
             ["CalsaVioManutencao/SaveDano"] = () => SaveMan(7),
-            ["CalsaVioManutencao/List"] = () => List(History(Eq(Q("eid"))), ManOut),
+            ["CalsaVioManutencao/List"] = () => List(History(Eq(Q("eid"))).Where(m => Has(S(m, "data") + " - " + (Kinds.ElementAtOrDefault(I(m, "tipo")) ?? ""), Q("query").Trim())), ManOut),
             ["CalsaVioManutencao/ListOutros"] = () => List(History(Eq(Q("eid"))).Where(m => I(m, "outro") == 1), ManOut),
             ["CalsaVioManutencao/GetByTag"] = () => List(History(EqByTag(Q("tag")), false), ManOut),
             ["CalsaVioManutencao/GetOutro"] = () =>

@@ -51,6 +51,9 @@ namespace CalsaVioApi
             return name;
         }
 
+        // the maintenance kinds by tipo, as the app names them (ManutencaoItem.GetManutencao)
+        static readonly string[] Kinds = { "Preventiva", "Corretiva", "", "Instalação", "PMOC", "Ocorrência", "Lavagem", "Dano" };
+
         // ---- printable views (the app's WebViews open these pages by path, whatever the host) ----
         string Report(string name)
         {
@@ -58,14 +61,13 @@ namespace CalsaVioApi
             var h = new StringBuilder("<html><head><meta charset=\"utf-8\"><title>CalsaVio</title></head><body>");
             void Tr(string k, string v) => h.Append("<tr><th align=left>").Append(Enc(k)).Append("</th><td>").Append(Enc(v)).Append("</td></tr>");
             void Hd(string t) => h.Append("<h2>").Append(Enc(t)).Append("</h2><table>");
-            string[] kinds = { "Preventiva", "Corretiva", "", "Instalação", "PMOC", "Ocorrência", "Lavagem", "Dano" };
             if (name.StartsWith("equipamentos_"))
                 foreach (var id in Qv("ids").Split(',', StringSplitOptions.RemoveEmptyEntries))
                 {
                     var m = Rows("manutencoes").FirstOrDefault(x => S(x, "id") == id.Trim());
                     if (m == null) { h.Append("<p>Manutenção ").Append(Enc(id)).Append(" não encontrada</p>"); continue; }
                     var e = Eq(S(m, "eid"));
-                    Hd(I(m, "outro") == 1 ? "Manutenção de equipamento" : "Manutenção " + kinds[Math.Clamp(I(m, "tipo"), 0, 7)]);
+                    Hd(I(m, "outro") == 1 ? "Manutenção de equipamento" : "Manutenção " + Kinds[Math.Clamp(I(m, "tipo"), 0, 7)]);
                     Tr("Cliente", S(Cli(S(m, "cid")), "nome")); Tr("Equipamento", S(e, "tag") + " " + S(e, "modelo") + " " + S(e, "marca")); Tr("Data", Br(S(m, "data")));
                     foreach (var p in ((JObject)m["campos"]).Properties().Where(p => p.Name != "pecas")) Tr(p.Name, p.Value.ToString());
                     foreach (var p in m["campos"]["pecas"] ?? new JArray()) Tr("Peça", string.Join(" / ", ((JObject)p).Properties().Select(x => x.Value.ToString())));

@@ -412,7 +412,7 @@ namespace CalsaVio.app.Views
                 this.pecas.Add(corretiva_form);
                 scrollView.ScrollToAsync(corretiva_grid, ScrollToPosition.End, true);
             }
-            else
+            else if (check.field_name == "have_sub")
             {
                 Btn_Plus.IsVisible = false;
 

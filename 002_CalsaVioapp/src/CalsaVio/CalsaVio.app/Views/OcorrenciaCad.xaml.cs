@@ -41,6 +41,7 @@ namespace CalsaVio.app.Views
             {
                 try
                 {
+                    Globals.Load();
                     StringContent content = new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json");
                     HttpResponseMessage response = await client.PostAsync(Globals.UrlService + "CalsaVioOcorrencias/Save/0/0/0/0", content);
                     string json_response = await response.Content.ReadAsStringAsync();
@@ -52,9 +53,11 @@ namespace CalsaVio.app.Views
                     }
                     else
                         await this.DisplayAlert("Erro", "Dados Incorretos!", "Fechar");
+                    Globals.Unload();
                 }
                 catch (Exception)
                 {
+                    Globals.Unload();
                     await this.DisplayAlert("Erro", "Erro no Servidor", "Fechar");
                 }
             }
