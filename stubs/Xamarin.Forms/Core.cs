@@ -212,7 +212,7 @@ public interface IGestureRecognizer { }
 public class TapGestureRecognizer : Element, IGestureRecognizer
 {
     public event EventHandler Tapped;
-    internal void SendTapped(View v) => Tapped?.Invoke(v, new TappedEventArgs(null));
+    internal void SendTapped(View v) => Tapped?.Invoke(v, EventArgs.Empty);
 }
 
 
@@ -321,4 +321,3 @@ public class ItemVisibilityEventArgs : EventArgs
     public ItemVisibilityEventArgs(object item, int itemIndex) { Item = item; ItemIndex = itemIndex; }
     public object Item { get; } public int ItemIndex { get; }
 }
-public class TappedEventArgs : EventArgs { public TappedEventArgs(object parameter) { Parameter = parameter; } public object Parameter { get; } }
