@@ -39,4 +39,20 @@ public class FileUtilsTests
         Assert.Equal(Path.Combine(d, "pasta"), FileUtils.NoOverWrite.Rename(Path.Combine(d, "pasta")));
         Directory.Delete(d, true);
     }
+
+    [Fact]
+    public void MoveSaysFalseForAMissingFileOrATakenDestination()
+    {
+        string d = NewFolder();
+        string a = Path.Combine(d, "a.txt"), b = Path.Combine(d, "b.txt");
+        Assert.False(FileUtils.IO.Move(Path.Combine(d, "none.txt"), b));
+        File.WriteAllText(a, "a");
+        File.WriteAllText(b, "b");
+        Assert.False(FileUtils.IO.Move(a, b));
+        Assert.Equal("b", File.ReadAllText(b));
+        File.Delete(b);
+        Assert.True(FileUtils.IO.Move(a, b));
+        Assert.Equal("a", File.ReadAllText(b));
+        Directory.Delete(d, true);
+    }
 }

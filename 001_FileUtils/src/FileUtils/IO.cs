@@ -55,6 +55,7 @@ namespace FileUtils
                 }
                 catch (Exception)
                 {
+                    return false;
                 }
             }
             return true;
