@@ -100,7 +100,7 @@ public class ClienteManutencaoTests : PhoneTest
 
         Taps("CV1003", "Histórico", Today + " - Corretiva");
         Assert.Contains("editor: Porta não veda", Screen);
-        Assert.Equal(4, Screen.Split('\n').Count(l => l.Contains("checkbox [x]")));
+        Assert.Equal(5, Screen.Split('\n').Count(l => l.Contains("checkbox [x]")));
         Assert.Contains("entry: Gaxeta", Screen);
         // what the API keeps of the new record (id 10): the uploaded photo and signature
         var reply = await new HttpClient().PostAsync(Url.TrimEnd('/') + "/api/CalsaVioManutencao/GetOutro", new StringContent("{mid:\"10\",bid:\"1\"}"));

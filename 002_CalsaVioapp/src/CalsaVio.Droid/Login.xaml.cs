@@ -107,7 +107,7 @@ namespace CalsaVio.app
             DbLoginItem Register = new DbLoginItem();
             Register.Id = 1;
             Register.Login = Usuario.Text;
-            Register.Senha = Senha.Text;
+            Register.Senha = "";
 
             var getUsers = _db.Table<DbLoginItem>().Count();
 
@@ -116,7 +116,7 @@ namespace CalsaVio.app
                 _db.Insert(Register);
                 return;
             }
-            _db.Query<DbLoginItem>("UPDATE DbLogin SET Login=?, Senha=? WHERE id=?", Usuario.Text, Senha.Text, 1);
+            _db.Query<DbLoginItem>("UPDATE DbLogin SET Login=?, Senha=? WHERE id=?", Usuario.Text, "", 1);
         }
 
         public void RecoverLogin()

@@ -80,9 +80,15 @@ namespace CalsaVio.app.Views
                 using (var client = new HttpClient())
                 {
                     var content = new StringContent("{\"uf\":\""+((DropdownString)_chk.SelectedItem).id+"\"}", Encoding.UTF8, "application/json");
-                    var response = await client.PostAsync(Globals.UrlService+"CalsaVioCliente/Cidades/0/0/0/0",content);
-                    var responseString = await response.Content.ReadAsStringAsync();
-                    var cidades = Newtonsoft.Json.JsonConvert.DeserializeObject<List<DropdownString>>(responseString);
+                    List<DropdownString> cidades;
+                    try{
+                        var response = await client.PostAsync(Globals.UrlService+"CalsaVioCliente/Cidades/0/0/0/0",content);
+                        var responseString = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                        cidades = Newtonsoft.Json.JsonConvert.DeserializeObject<List<DropdownString>>(responseString);
+                    }catch(Exception){
+                        await DisplayAlert("Erro","Erro no Servidor","Fechar");
+                        return;
+                    }
                     cliente_form.SetPickerSource("cidade",cidades);    
                 }
             }else if(_chk.field_name == "tipo"){
@@ -97,10 +103,16 @@ namespace CalsaVio.app.Views
                 {
                     var content = new StringContent("{\"bid\":\""+Globals.Auth.Bid+"\", \"cnpj\":\""+_chk.Text+"\"}",
                     Encoding.UTF8,"application/json");
-                    var response = await client.PostAsync(Globals.UrlService+"CalsaVioCliente/HaveCNPJ/0/0/0/0",content);
-                    var responseString = await response.Content.ReadAsStringAsync();
-                    var retorno = Newtonsoft.Json.JsonConvert.DeserializeObject<string>(responseString);
-                    if(retorno.ToString() == "yes"){
+                    string retorno;
+                    try{
+                        var response = await client.PostAsync(Globals.UrlService+"CalsaVioCliente/HaveCNPJ/0/0/0/0",content);
+                        var responseString = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                        retorno = Newtonsoft.Json.JsonConvert.DeserializeObject<string>(responseString);
+                    }catch(Exception){
+                        await DisplayAlert("Erro","Erro no Servidor","Fechar");
+                        return;
+                    }
+                    if(retorno == "yes"){
                         cnpj_ok = false;
                         await DisplayAlert("Erro","CNPJ já existente!!","Fechar");
                         _chk.Text = "";
@@ -113,10 +125,16 @@ namespace CalsaVio.app.Views
                 {
                     var content = new StringContent("{\"bid\":\""+Globals.Auth.Bid+"\", \"cpf\":\""+_chk.Text+"\"}",
                     Encoding.UTF8,"application/json");
-                    var response = await client.PostAsync(Globals.UrlService+"CalsaVioCliente/HaveCPF/0/0/0/0",content);
-                    var responseString = await response.Content.ReadAsStringAsync();
-                    var retorno = Newtonsoft.Json.JsonConvert.DeserializeObject<string>(responseString);
-                    if(retorno.ToString() == "yes"){
+                    string retorno;
+                    try{
+                        var response = await client.PostAsync(Globals.UrlService+"CalsaVioCliente/HaveCPF/0/0/0/0",content);
+                        var responseString = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                        retorno = Newtonsoft.Json.JsonConvert.DeserializeObject<string>(responseString);
+                    }catch(Exception){
+                        await DisplayAlert("Erro","Erro no Servidor","Fechar");
+                        return;
+                    }
+                    if(retorno == "yes"){
                         cpf_ok = false;
                         await DisplayAlert("Erro","CPF já existente!!","Fechar");
                         _chk.Text = "";

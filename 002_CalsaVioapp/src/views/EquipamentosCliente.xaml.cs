@@ -45,9 +45,20 @@ namespace CalsaVio.app.Views
 
                 isLoading = true;
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
-                var response = await client.PostAsync(Globals.UrlService + "/CalsaVioEquipamento/List/" + page.ToString() + "/" + interval.ToString() + "/0/0", content);
-                String result = await response.Content.ReadAsStringAsync();
-                List<EquipamentoItem> trendsx = JsonConvert.DeserializeObject<List<EquipamentoItem>>(result);
+                List<EquipamentoItem> trendsx;
+                try
+                {
+                    var response = await client.PostAsync(Globals.UrlService + "/CalsaVioEquipamento/List/" + page.ToString() + "/" + interval.ToString() + "/0/0", content);
+                    String result = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                    trendsx = JsonConvert.DeserializeObject<List<EquipamentoItem>>(result);
+                }
+                catch (Exception)
+                {
+                    isLoading = false;
+                    Globals.Unload();
+                    await DisplayAlert("Erro", "Erro no Servidor", "Fechar");
+                    return;
+                }
                 if (page == 0)
                 {
                     try

@@ -43,8 +43,18 @@ namespace CalsaVio.app.Views
             {
                 Globals.Load();
                 StringContent Content = new StringContent("{\"uid\":\"" + Globals.Auth.Id + "\", \"tag\":\"" + this.tag + "\", \"bid\":\"" + Globals.Auth.Bid + "\", \"code\":\"" + Globals.Auth.Cargo + "\"}", Encoding.UTF8, "application/json");
-                var response = await client.PostAsync(Globals.UrlService + "CalsaVioEstoqueV2/" + (isProduto ? "ProdutoByTag" : "InsumoByTag") + "/0/0/0/0", Content);
-                string json = await response.Content.ReadAsStringAsync();
+                string json;
+                try
+                {
+                    var response = await client.PostAsync(Globals.UrlService + "CalsaVioEstoqueV2/" + (isProduto ? "ProdutoByTag" : "InsumoByTag") + "/0/0/0/0", Content);
+                    json = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                }
+                catch (Exception)
+                {
+                    Globals.Unload();
+                    await DisplayAlert("Erro", "Erro no Servidor", "Fechar");
+                    return;
+                }
 
                 if (isProduto)
                 {

@@ -376,8 +376,9 @@ namespace CalsaVio.app.Views
                 string Filename = Guid.NewGuid().ToString() + ext;
                 form.Add(content, "File", Filename);
 
-                var response = (await httpClient.PostAsync(url, form)).Content.ReadAsStringAsync().Result;
+                var response = (await httpClient.PostAsync(url, form)).EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
                 fotos.Add(response);
+                Globals.Fotos.Add(response);
                 Globals.Unload();
                 await DisplayAlert("Sucesso", "Imagem enviada!", "OK");
             }

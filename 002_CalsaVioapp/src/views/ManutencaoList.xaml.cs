@@ -67,8 +67,19 @@ namespace CalsaVio.app.Views
 
                 isLoading = true;
 
-                string result = await(await client.PostAsync(Globals.UrlService + "/CalsaVioManutencao/List/" + page.ToString() + "/" + interval.ToString() + "/0/0", content)).Content.ReadAsStringAsync();
-                var postItems = JsonConvert.DeserializeObject<List<ManutencaoItem>>(result);
+                List<ManutencaoItem> postItems;
+                try
+                {
+                    string result = await(await client.PostAsync(Globals.UrlService + "/CalsaVioManutencao/List/" + page.ToString() + "/" + interval.ToString() + "/0/0", content)).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                    postItems = JsonConvert.DeserializeObject<List<ManutencaoItem>>(result);
+                }
+                catch (Exception)
+                {
+                    isLoading = false;
+                    Globals.Unload();
+                    await DisplayAlert("Erro", "Erro no Servidor", "Fechar");
+                    return;
+                }
 
                 if (page == 0)
                 {

@@ -148,7 +148,9 @@ namespace CalsaVio.app.Views
 					_form.SetEditorValue("q16", Exists.String(manutencao, "q16"));
 					_form.SetEditorValue("q17", Exists.String(manutencao, "q17"));
 					_form.SetEditorValue("q18", Exists.String(manutencao, "q18"));
-					_form.SetEditorValue("q19", Exists.String(manutencao, "q19"));
+					_form.CheckChange -= ChkAction;   // the record's signature is kept: restoring the box asks for no new one
+					_form.SetCheckboxValue("q19", Exists.Integer(manutencao, "q19").GetValueOrDefault() == 1);
+					_form.CheckChange += ChkAction;
 
 					Globals.Unload();
 				}

@@ -50,10 +50,21 @@ namespace CalsaVio.app.Views
                 isLoading = true;
                 StringContent content = new StringContent(jsonData, System.Text.Encoding.UTF8, "application/json");
 
-                var response = await client.PostAsync(Globals.UrlService + "/CalsaVioOs/List/" + page.ToString() + "/" + interval.ToString() + "/0/0", content);
+                List<OsItem> list;
+                try
+                {
+                    var response = await client.PostAsync(Globals.UrlService + "/CalsaVioOs/List/" + page.ToString() + "/" + interval.ToString() + "/0/0", content);
 
-                var sqlResult = await response.Content.ReadAsStringAsync();
-                List<OsItem> list = JsonConvert.DeserializeObject<List<OsItem>>(sqlResult);
+                    var sqlResult = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                    list = JsonConvert.DeserializeObject<List<OsItem>>(sqlResult);
+                }
+                catch (Exception)
+                {
+                    isLoading = false;
+                    Globals.Unload();
+                    await DisplayAlert("Erro", "Erro no Servidor", "Fechar");
+                    return;
+                }
                 if (page == 0)
                 {
                     try { trends.Clear(); } 

@@ -43,13 +43,13 @@ namespace CalsaVio.app.Views {
                                                  new FormField { field_name="ambiente_obs", name="Observação sobre o ambiente", type="textarea"},
                                                  new FormField { field_name="medidas", name="Altura e laterais respeitam distância mínima exigida pelo fabricante?", type="radiogroup", Source="[{key:'Sim', value:'1', space:80}, {key:'Não', value:'0',space:0, selected:true}]"},
                                                  new FormField { field_name="medidas_obs", name="Observação sobre as medidas", type="textarea"},
-                                                 new FormField { field_name="cobre", name="Quantos metros de cobre foram utilizados?", type="radiogroup", Source="[{key:'Sim', value:'1', space:80}, {key:'Não', value:'0',space:0, selected:true}]"},
+                                                 new FormField { field_name="cobre", name="Quantos metros de cobre foram utilizados?", type="text"},
                                                  new FormField { field_name="cobre_obs", name="Observação sobre o cobre", type="textarea"},
                                                  new FormField { field_name="gas", name="Houve necessidade complementar gás?", type="radiogroup", Source="[{key:'Sim', value:'1', space:80}, {key:'Não', value:'0',space:0, selected:true}]"},
                                                  new FormField { field_name="gas_obs", name="Observação sobre o gas", type="textarea"},
                                                  new FormField { field_name="vacuo", name="O vácuo atingiu os microns necessários?", type="radiogroup", Source="[{key:'Sim', value:'1', space:80}, {key:'Não', value:'0',space:0, selected:true}]"},
                                                  new FormField { field_name="vacuo_obs", name="Observação sobre o vácuo", type="textarea"},
-                                                 new FormField { field_name="tempo", name="Quanto tempo levou?", type="radiogroup", Source="[{key:'Sim', value:'1', space:80}, {key:'Não', value:'0',space:0, selected:true}]"},
+                                                 new FormField { field_name="tempo", name="Quanto tempo levou?", type="text"},
                                                  new FormField { field_name="tempo_obs", name="Observação sobre o tempo", type="textarea"},
                                                  new FormField { field_name="testados", name="Equipamentos foram devidamente testados na presença do cliente ou responsável?", type="radiogroup", Source="[{key:'Sim', value:'1', space:80}, {key:'Não', value:'0',space:0, selected:true}]"},
                                                  new FormField { field_name="testados_obs", name="Observação sobre os testes", type="textarea"},
@@ -187,10 +187,10 @@ namespace CalsaVio.app.Views {
                 Globals.Load();
 
                 var content = new StringContent("{\"cid\":\"" + cliente_id.ToString() + "\", \"tag\":\"" + TagName.Text + "\", \"bid\":\"" + Globals.Auth.Bid + "\", \"code\":\"" + Globals.Auth.Cargo + "\"}", Encoding.UTF8, "application/json");
-                var body = await client.PostAsync(Globals.UrlService + "/CalsaVioEquipamento/GetByTag/0/0/0/0", content);
-                var responseString = await body.Content.ReadAsStringAsync();
-
                 try {
+                    var body = await client.PostAsync(Globals.UrlService + "/CalsaVioEquipamento/GetByTag/0/0/0/0", content);
+                    var responseString = await body.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+
                     var lista = JsonConvert.DeserializeObject<List<Equipamento>>(responseString);
 
                     _dd = new ObservableCollection<Equipamento>(lista);

@@ -57,6 +57,7 @@ namespace CalsaVio.app.Views
             catch (Exception e) { }
 
             VField(_ai.hora+SigLa, 19, Color.White, grid1);
+            c = 0;
             VField(_ai.nome);          
             VField(_ai.cidadeTxt+"-"+_ai.uf);
             VField(_ai.bairro);

@@ -36,8 +36,16 @@ namespace CalsaVio.app.Views {
                 this.isLoading = true;
                 StringContent content = new StringContent(json, Encoding.UTF8, "application/json");
 
-                var response = await client.PostAsync(Globals.UrlService + "/CalsaVioEquipamento/ListOutros/" + page.ToString() + "/" + (interval).ToString() + "/0/0", content);
-                List<EquipamentoItem> objTrendList = JsonConvert.DeserializeObject<List<EquipamentoItem>>(await response.Content.ReadAsStringAsync());
+                List<EquipamentoItem> objTrendList;
+                try {
+                    var response = await client.PostAsync(Globals.UrlService + "/CalsaVioEquipamento/ListOutros/" + page.ToString() + "/" + (interval).ToString() + "/0/0", content);
+                    objTrendList = JsonConvert.DeserializeObject<List<EquipamentoItem>>(await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync());
+                } catch (Exception) {
+                    isLoading = false;
+                    Globals.Unload();
+                    await DisplayAlert("Erro", "Erro no Servidor", "Fechar");
+                    return;
+                }
                 if (page == 0) {
                     try {
                         trends.Clear();

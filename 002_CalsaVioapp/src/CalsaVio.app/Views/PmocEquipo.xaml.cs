@@ -99,6 +99,7 @@ namespace CalsaVio.app.Views
                                                         "\"date\":\"" + _date + "\"}",
                                                         Encoding.UTF8, "application/json");
                     var re = await client.PostAsync(Globals.UrlService + "/CalsaVioPmoc/SaveFields/0/0/0/0", requestBody);
+                    re.EnsureSuccessStatusCode();
 
                     var resp_str = await re.Content.ReadAsStringAsync();
                     Globals.Unload();
@@ -107,6 +108,7 @@ namespace CalsaVio.app.Views
                 {
                     Globals.Unload();
                     await DisplayAlert("Erro", ex.Message, "Fechar");
+                    return;
                 }
             }
 

@@ -52,10 +52,21 @@ namespace CalsaVio.app.Views
                 isLoading = true;
 
                 var content = new StringContent(parameters, Encoding.UTF8, "application/json");
-                var response = await client.PostAsync(Globals.UrlService + "/CalsaVioPmoc/List/" + page.ToString()
-                                    + "/" + interval.ToString() + "/0/0", content);
-                var obj = await response.Content.ReadAsStringAsync();
-                var items = Newtonsoft.Json.JsonConvert.DeserializeObject<List<PmocItem>>(obj);
+                List<PmocItem> items;
+                try
+                {
+                    var response = await client.PostAsync(Globals.UrlService + "/CalsaVioPmoc/List/" + page.ToString()
+                                        + "/" + interval.ToString() + "/0/0", content);
+                    var obj = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                    items = Newtonsoft.Json.JsonConvert.DeserializeObject<List<PmocItem>>(obj);
+                }
+                catch (Exception)
+                {
+                    isLoading = false;
+                    Globals.Unload();
+                    await DisplayAlert("Erro", "Erro no Servidor", "Fechar");
+                    return;
+                }
                 if (page == 0)
                 {
                     try

@@ -64,9 +64,18 @@ namespace CalsaVio.app.Views
                                                 Globals.Auth.Cargo + "\"}",
                     Encoding.UTF8, "application/json");
 
-                var response = await client.PostAsync(Globals.UrlService + "CalsaVioCliente/GetClienteI/0/0/0/0", content);
-                string query = await response.Content.ReadAsStringAsync();
-                clienteObj = Newtonsoft.Json.JsonConvert.DeserializeObject<ClienteFull>(query);
+                try
+                {
+                    var response = await client.PostAsync(Globals.UrlService + "CalsaVioCliente/GetClienteI/0/0/0/0", content);
+                    string query = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                    clienteObj = Newtonsoft.Json.JsonConvert.DeserializeObject<ClienteFull>(query) ?? new ClienteFull();
+                }
+                catch (Exception)
+                {
+                    Globals.Unload();
+                    await DisplayAlert("Erro", "Erro no Servidor", "Fechar");
+                    return;
+                }
                 grid1.Children.Clear();
                 Globals.Cliente = clienteObj.nome;
                 VField(clienteObj.nome);
@@ -116,12 +125,22 @@ namespace CalsaVio.app.Views
                                                 Globals.Auth.Cargo + "\"}",
                     Encoding.UTF8, "application/json");
 
-                var response = await client.PostAsync(Globals.UrlService + "/CalsaVioEquipamento/GetByTag/0/0/0/0",
-                    content);
-                var query = await response.Content.ReadAsStringAsync();
+                ObservableCollection<EquipamentoItem> list;
+                try
+                {
+                    var response = await client.PostAsync(Globals.UrlService + "/CalsaVioEquipamento/GetByTag/0/0/0/0",
+                        content);
+                    var query = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
 
-                var list = new ObservableCollection<EquipamentoItem>(
-                    Newtonsoft.Json.JsonConvert.DeserializeObject<List<EquipamentoItem>>(query));
+                    list = new ObservableCollection<EquipamentoItem>(
+                        Newtonsoft.Json.JsonConvert.DeserializeObject<List<EquipamentoItem>>(query));
+                }
+                catch (Exception)
+                {
+                    Globals.Unload();
+                    await DisplayAlert("Erro", "Erro no Servidor", "Fechar");
+                    return;
+                }
 
                 if (list.Count > 0)
                 {
@@ -146,12 +165,22 @@ namespace CalsaVio.app.Views
                                                 Globals.Auth.Cargo + "\"}",
                     Encoding.UTF8, "application/json");
 
-                var response = await client.PostAsync(Globals.UrlService + "CalsaVioManutencao/GetByTag/0/0/0/0",
-                    content);
-                var query = await response.Content.ReadAsStringAsync();
+                ObservableCollection<ManutencaoItem> list;
+                try
+                {
+                    var response = await client.PostAsync(Globals.UrlService + "CalsaVioManutencao/GetByTag/0/0/0/0",
+                        content);
+                    var query = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
 
-                var list = new ObservableCollection<ManutencaoItem>(
-                    Newtonsoft.Json.JsonConvert.DeserializeObject<List<ManutencaoItem>>(query));
+                    list = new ObservableCollection<ManutencaoItem>(
+                        Newtonsoft.Json.JsonConvert.DeserializeObject<List<ManutencaoItem>>(query));
+                }
+                catch (Exception)
+                {
+                    Globals.Unload();
+                    await DisplayAlert("Erro", "Erro no Servidor", "Fechar");
+                    return;
+                }
 
                 if (list.Count > 0)
                 {

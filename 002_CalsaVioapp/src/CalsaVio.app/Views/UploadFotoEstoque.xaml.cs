@@ -88,6 +88,7 @@ namespace CalsaVio.app.Views
                     string nomeArq = Guid.NewGuid().ToString() + ".jpg";
                     formData.Add(bcontent, "File", nomeArq);
                     var response = await client.PostAsync(uri, formData);
+                    response.EnsureSuccessStatusCode();
                     string result = response.Content.ReadAsStringAsync().Result;
                     count++;
                 }
@@ -104,6 +105,7 @@ namespace CalsaVio.app.Views
             {
                 if (Xamarin.Forms.Device.RuntimePlatform == "Android") Globals.Unload();
                 else Globals.Unload();
+                await DisplayAlert("Erro", x.Message, "Fechar");
             }
         }
         private List<string> CompressAllImages(List<string> totalImages)

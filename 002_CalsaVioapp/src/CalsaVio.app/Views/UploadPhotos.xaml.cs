@@ -91,6 +91,7 @@ namespace CalsaVio.app.Views
 
                     form.Add(content, "File", fileName);
                     HttpResponseMessage response = await client.PostAsync(url, form);
+                    response.EnsureSuccessStatusCode();
                     var result = response.Content.ReadAsStringAsync().Result;
                     Globals.Fotos.Add(result);
                     count++;

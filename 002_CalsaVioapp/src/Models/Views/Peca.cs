@@ -69,6 +69,8 @@ namespace CalsaVio.app.Models.Views
             this.garantia_servico = garantia_servico;
             this.garantia_peca = garantia_peca;
             this.Draw();
+            centry.Text = peca; centry1.Text = marca; centry2.Text = modelo; centry3.Text = nserie;
+            centry4.Date = garantia_servico; centry5.Date = garantia_peca;
         }
         private void Draw() {
             int i = 0;

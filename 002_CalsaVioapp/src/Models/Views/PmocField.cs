@@ -117,7 +117,7 @@ namespace CalsaVio.app.Models.Views
 
         public object GetObjectValue()
         {
-            return new { value = (_check.IsChecked ? "1" : "0"), field = field, data = _data.Date };
+            return new { value = (_check.IsChecked ? "1" : "0"), field = field, data = Convert.ToDateTime(data) };
         }
 
 

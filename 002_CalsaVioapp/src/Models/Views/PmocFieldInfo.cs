@@ -66,10 +66,10 @@ namespace CalsaVio.app.Models.Views
 
         private async void BntEvent(object sender, EventArgs e)
         {
-            try { OnClose.Invoke(sender, new FieldArgs { obs = obs.Text, data = data.Date }); }
+            try { if (sender != btn) OnClose.Invoke(sender, new FieldArgs { obs = obs.Text, data = data.Date }); }
             catch (Exception) { ; }
 
-            await PopupNavigation.PopAsync(true);
+            if (sender == btn) await PopupNavigation.PopAsync(true);
         }
     }
 }

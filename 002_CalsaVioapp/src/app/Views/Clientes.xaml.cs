@@ -46,8 +46,19 @@ namespace CalsaVio.app.Views
                     "\", \"code\":\"" + Globals.Auth.Cargo+"\"}";
                 isLoading = true;
                 StringContent content = new StringContent(add, Encoding.UTF8, "application/json");
-                var response = await (await client.PostAsync(Globals.UrlService+"/CalsaVioCliente/List/"+page.ToString()+"/"+interval.ToString()+"/0/0", content)).Content.ReadAsStringAsync();
-                var VarrayList = JsonConvert.DeserializeObject<List<ClienteItem>>(response);
+                List<ClienteItem> VarrayList;
+                try
+                {
+                    var response = await (await client.PostAsync(Globals.UrlService+"/CalsaVioCliente/List/"+page.ToString()+"/"+interval.ToString()+"/0/0", content)).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                    VarrayList = JsonConvert.DeserializeObject<List<ClienteItem>>(response) ?? new List<ClienteItem>();
+                }
+                catch (Exception)
+                {
+                    isLoading = false;
+                    Globals.Unload();
+                    await DisplayAlert("Erro", "Erro no Servidor", "Fechar");
+                    return;
+                }
                 if (page == 0)
                 {
                     try { trends.Clear(); } catch (Exception) { }

@@ -54,9 +54,20 @@ namespace CalsaVio.app.Views
 
                 var contentData = new StringContent(jsonData, Encoding.UTF8, "application/json");
 
-                HttpResponseMessage respostaData = await client.PostAsync(url, contentData);
-                var responsestring = await respostaData.Content.ReadAsStringAsync();
-                var response = JsonConvert.DeserializeObject<List<EquipamentoItem>>(responsestring);
+                List<EquipamentoItem> response;
+                try
+                {
+                    HttpResponseMessage respostaData = await client.PostAsync(url, contentData);
+                    var responsestring = await respostaData.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                    response = JsonConvert.DeserializeObject<List<EquipamentoItem>>(responsestring);
+                }
+                catch (Exception)
+                {
+                    isLoading = false;
+                    Globals.Unload();
+                    await DisplayAlert("Erro", "Erro no Servidor", "Fechar");
+                    return;
+                }
 
                 if (page == 0)
                 {

@@ -136,6 +136,7 @@ namespace CalsaVio.app.Core
                         CalsaVio.app.Models.Components.Picker dropdown = new CalsaVio.app.Models.Components.Picker { field_name = field.field_name, type = "dropdown", IsVisible = field.IsVisible };
                         dropdown.SelectedIndexChanged += DropdownEvent;
                         if (!String.IsNullOrEmpty(field.Source))
+                        try
                         {
                             using (var client = new HttpClient())
                             {
@@ -149,6 +150,7 @@ namespace CalsaVio.app.Core
                                 {
                                     request = await client.GetAsync(field.Source);
                                 }
+                                request.EnsureSuccessStatusCode();
 
                                 var response = await request.Content.ReadAsStringAsync();
                                 List<DropdownString> dropdownInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<List<DropdownString>>(response);
@@ -162,6 +164,7 @@ namespace CalsaVio.app.Core
                                 catch (Exception exception2) { }
                             }
                         }
+                        catch (Exception exception) { }
 
                         field.obj = dropdown;
                         grid.Children.Add(dropdown, 1, c);

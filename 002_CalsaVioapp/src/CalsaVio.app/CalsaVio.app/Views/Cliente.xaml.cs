@@ -51,10 +51,19 @@ namespace CalsaVio.app.Views
 
                 var uri = Globals.UrlService + "/CalsaVioCliente/GetCliente/0/0/0/0";
                 var content = new StringContent("{\"uid\":\"" + Globals.Auth.Id + "\", \"cid\":\"" + _cliente.id.ToString() + "\", \"bid\":\"" + Globals.Auth.Bid + "\", \"code\":\"" + Globals.Auth.Cargo + "\"}", System.Text.Encoding.UTF8, "application/json");
-                var response = await client.PostAsync(uri, content);
+                try
+                {
+                    var response = await client.PostAsync(uri, content);
 
-                var responseString = await response.Content.ReadAsStringAsync();
-                clienteObj = JsonConvert.DeserializeObject<ClienteFull>(responseString);
+                    var responseString = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                    clienteObj = JsonConvert.DeserializeObject<ClienteFull>(responseString) ?? new ClienteFull();
+                }
+                catch (Exception)
+                {
+                    Globals.Unload();
+                    await DisplayAlert("Erro", "Erro no Servidor", "Fechar");
+                    return;
+                }
 
 
 

@@ -80,7 +80,7 @@ namespace CalsaVio.app.Views
 
 
 
-                    var response = (await client.PostAsync(url, hc)).Content.ReadAsStringAsync();
+                    var response = (await client.PostAsync(url, hc)).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
                     var nomeArqApi = response.Result;
                     Globals.Fotos.Add(nomeArqApi);
 

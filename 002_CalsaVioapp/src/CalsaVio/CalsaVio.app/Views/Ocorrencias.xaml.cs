@@ -52,10 +52,21 @@ namespace CalsaVio.app.Views
 
                 isLoading = true;
                 var stringContent = new StringContent(json, Encoding.UTF8, "application/json");
-                var response = await client.PostAsync(Globals.UrlService + "/CalsaVioOcorrencias/List/" + page.ToString() + "/" + interval.ToString() + "/0/0", stringContent);
-                var result = await response.Content.ReadAsStringAsync();
+                List<OcorrenciaItem> _ocorrencias;
+                try
+                {
+                    var response = await client.PostAsync(Globals.UrlService + "/CalsaVioOcorrencias/List/" + page.ToString() + "/" + interval.ToString() + "/0/0", stringContent);
+                    var result = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
 
-                List<OcorrenciaItem> _ocorrencias = Newtonsoft.Json.JsonConvert.DeserializeObject<List<OcorrenciaItem>>(result);
+                    _ocorrencias = Newtonsoft.Json.JsonConvert.DeserializeObject<List<OcorrenciaItem>>(result);
+                }
+                catch (Exception)
+                {
+                    isLoading = false;
+                    Globals.Unload();
+                    await DisplayAlert("Erro", "Erro no Servidor", "Fechar");
+                    return;
+                }
 
                 if (page == 0)
                 {

@@ -42,8 +42,19 @@ namespace CalsaVio.app.Views
                 string str = "{\"uid\":\"" + Globals.Auth.Id + "\",  \"eid\":\"" + equipamento.id + "\", \"query\":\"\", \"bid\":\"" + Globals.Auth.Bid + "\", \"code\":\"" + Globals.Auth.Cargo + "\"}";
                 isLoading = true;
                 var content = new System.Net.Http.StringContent(str, System.Text.Encoding.UTF8, "application/json");
-                var response = await client.PostAsync(Globals.UrlService + "/CalsaVioManutencao/ListOutros/" + page.ToString() + "/" + interval.ToString() + "/0/0", content);
-                var ret = JsonConvert.DeserializeObject<System.Collections.Generic.List<Models.ManutencaoItem>>(await response.Content.ReadAsStringAsync());
+                System.Collections.Generic.List<Models.ManutencaoItem> ret;
+                try
+                {
+                    var response = await client.PostAsync(Globals.UrlService + "/CalsaVioManutencao/ListOutros/" + page.ToString() + "/" + interval.ToString() + "/0/0", content);
+                    ret = JsonConvert.DeserializeObject<System.Collections.Generic.List<Models.ManutencaoItem>>(await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync()) ?? new System.Collections.Generic.List<Models.ManutencaoItem>();
+                }
+                catch (Exception)
+                {
+                    isLoading = false;
+                    app.Globals.Unload();
+                    await DisplayAlert("Erro", "Erro no Servidor", "Fechar");
+                    return;
+                }
 
                 if (page == 0)
                 {

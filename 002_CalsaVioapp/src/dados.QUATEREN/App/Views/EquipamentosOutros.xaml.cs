@@ -52,8 +52,19 @@ namespace CalsaVio.app.Views
 				});
                 isLoading = true;
                 StringContent stringContent = new StringContent(content, Encoding.UTF8, "application/json");
-                string json = await (await client.PostAsync(Globals.UrlService + "/CalsaVioEquipamento/ListOutros/" + page.ToString() + "/" + interval.ToString() + "/0/0", stringContent)).Content.ReadAsStringAsync();
-                List<EquipamentoItem> response = JsonConvert.DeserializeObject<List<EquipamentoItem>>(json);
+                List<EquipamentoItem> response;
+                try
+                {
+                    string json = await (await client.PostAsync(Globals.UrlService + "/CalsaVioEquipamento/ListOutros/" + page.ToString() + "/" + interval.ToString() + "/0/0", stringContent)).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                    response = JsonConvert.DeserializeObject<List<EquipamentoItem>>(json);
+                }
+                catch (Exception)
+                {
+                    isLoading = false;
+                    Globals.Unload();
+                    await DisplayAlert("Erro", "Erro no Servidor", "Fechar");
+                    return;
+                }
 
                 if (page == 0)
                 {

@@ -47,11 +47,22 @@ namespace CalsaVio.app.Views
 
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
 
-                var response = await client.PostAsync(Globals.UrlService + "/CalsaVioAgenda/List/" + page.ToString() + "/" + interval.ToString() + "/0/0", content);
-                
-                   var _jsonContentResponse = await response.Content.ReadAsStringAsync();
+                List<AgendaItem> _trends_aux;
+                try
+                {
+                    var response = await client.PostAsync(Globals.UrlService + "/CalsaVioAgenda/List/" + page.ToString() + "/" + interval.ToString() + "/0/0", content);
 
-                var _trends_aux = JsonConvert.DeserializeObject<List<AgendaItem>>(_jsonContentResponse);
+                    var _jsonContentResponse = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+
+                    _trends_aux = JsonConvert.DeserializeObject<List<AgendaItem>>(_jsonContentResponse);
+                }
+                catch (Exception)
+                {
+                    isLoading = false;
+                    Globals.Unload();
+                    await DisplayAlert("Erro", "Erro no Servidor", "Fechar");
+                    return;
+                }
 
                 if (page == 0)
                 {

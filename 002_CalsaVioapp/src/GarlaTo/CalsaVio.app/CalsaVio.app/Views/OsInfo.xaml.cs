@@ -221,6 +221,7 @@ namespace CalsaVio.app.Views
                     var c = new StringContent(str_data, Encoding.UTF8, "application/json");
                     HttpResponseMessage response = null;
                     response = await _client.PostAsync(Globals.UrlService + "/CalsaVioOs/UpdateStatus/0/0/0/0", c);
+                    response.EnsureSuccessStatusCode();
                     string jsonString = await response.Content.ReadAsStringAsync();
 
                     Console.WriteLine("OLD status: " + this._oi.status);
@@ -235,7 +236,7 @@ namespace CalsaVio.app.Views
                     Globals.Unload();
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { isLoading = false; Globals.Unload(); await DisplayAlert("Erro", "Erro no Servidor", "Fechar"); }
         }
 
         public async void UpdateObs(System.Object sender, EventArgs e)
@@ -257,12 +258,13 @@ namespace CalsaVio.app.Views
                     var c = new StringContent(str_data, Encoding.UTF8, "application/json");
                     HttpResponseMessage response = null;
                     response = await _client.PostAsync(Globals.UrlService + "/CalsaVioOs/UpdateObs/0/0/0/0", c);
+                    response.EnsureSuccessStatusCode();
                     string jsonString = await response.Content.ReadAsStringAsync();
 
                     Globals.Unload();
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { isLoading = false; Globals.Unload(); await DisplayAlert("Erro", "Erro no Servidor", "Fechar"); }
         }
 
         public async void Signature_Open_Clicked(System.Object sender, EventArgs e)
