@@ -164,4 +164,42 @@ public class AgendaOsTicketTests : PhoneTest
         Back(2);
         Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(Screen, @"\] row: ").Count);   // no ticket was added
     }
+
+    void Refused(string tap) { Tap(tap); Has("Erro no Servidor"); Do("answer Fechar"); }
+
+    [Fact]
+    public void ListsAndHistoriesSayServerErrorWhenTheNetworkIsDown()
+    {
+        Login();
+        Tap("Padaria");
+        Tap("EQUIPAMENTOS (AR)");
+        Outage();
+        Refused("CV1002");                                 // its maintenance history
+        Back(2);
+        Refused("EQUIPAMENTOS (AR)");
+        Back(1);
+        Refused("EQUIPAMENTOS (Outros)");
+        Back(2);
+        foreach (var list in new[] { "Ordens de Serviço", "Pmocs Programados", "Ocorrências", "Agenda" })
+        {
+            Do("menu");
+            Refused(list);
+        }
+        Has("== Agenda ==", "(empty list)");
+    }
+
+    [Fact]
+    public void ServiceOrderStatusAndNotesRefusedByTheServerAreReported()
+    {
+        Login();
+        Menu("Ordens de Serviço");
+        Tap("1002");
+        Outage(500);
+        Do("pick " + N("picker:") + " 2");
+        Has("Erro no Servidor");
+        Do("answer Fechar");
+        Assert.DoesNotContain("(disabled)", Screen);       // a refused Finalizado does not lock the status
+        Type("editor:", "Filtro trocado");
+        Refused("[save]");
+    }
 }

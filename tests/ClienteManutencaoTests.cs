@@ -116,9 +116,13 @@ public class ClienteManutencaoTests : PhoneTest
         foreach (var shown in new[] { "picker: CV1002 Split Piso-Teto", "picker: Split Piso-Teto {", "entry: Carrier", "entry: Cozinha" })
             Assert.Contains(shown, Screen);
         Speak("Descrição do serviço [Mic]", "Split reinstalado");
+        Fill("Quantos metros de cobre", "4,5");
+        Fill("Quanto tempo levou?", "3 horas");
         Save("Instalação Salva!");
         ScanHistory("CV1002");
-        Assert.Contains(Today + " - Instalação", Screen);
+        Tap(Today + " - Instalação");
+        Assert.Contains("cobre 4,5", Screen);
+        Assert.Contains("tempo 3 horas", Screen);
     }
 
     [Fact]
@@ -208,5 +212,54 @@ public class ClienteManutencaoTests : PhoneTest
         Assert.Contains("CV1602 - Escritório Janela / Consul", Screen);
         ScanHistory("CV1602");
         Assert.Contains(Today + " - Instalação", Screen);
+    }
+
+    [Fact]
+    public void ClientPagesSayServerErrorWhenTheNetworkIsDown()
+    {
+        void Refused(string tap) { Tap(tap); Alert("Erro no Servidor", "Fechar"); }
+        OpenClient();
+        Taps("Manutenção (Outros equipamentos)", "CV1003");
+        Outage();
+        Refused("Histórico");
+        Do("back"); Do("back"); Do("back");
+        Refused("Manutenção (Ar Condicionado)");
+        Do("back");
+        Refused("Manutenção (Outros equipamentos)");
+        Do("back");
+        Taps("Instalação", "Buscar");                      // the form comes without its lists; the tag search finds nothing
+        Type("search:", "CV1002");
+        Assert.Contains("== Instalação ==", Screen);
+        Assert.DoesNotContain("picker: CV", Screen);
+        Do("back"); Do("back");
+        Refused("row: Padaria");
+        Do("back");
+        Type("search:", "Hotel");
+        Alert("Erro no Servidor", "Fechar");
+        Tap("[qrcode]");
+        Do("camera " + Picture("CV1001"));
+        Alert("Erro no Servidor", "Fechar");
+        Menu("Cadastar Cliente");
+        Fill("CNPJ", "11444777000161");
+        Alert("Erro no Servidor", "Fechar");
+        Fill("CPF", "52998224725");
+        Alert("Erro no Servidor", "Fechar");
+    }
+
+    [Theory]
+    [InlineData("CV1001")]
+    [InlineData("CV1003")]
+    public void PhotoRefusedByTheServerIsNotCountedAsSent(string tag)
+    {
+        Login();
+        ScanHistory(tag);
+        Tap(tag + " - ");
+        Outage(500);
+        Tap("[camera]");
+        Tap("Selecionar Imagens");
+        Do("gallery " + Picture());
+        Tap("Enviar Imagens");
+        Assert.Contains("== alert: Erro ==", Screen);
+        Assert.Contains("500", Screen);
     }
 }

@@ -15,5 +15,6 @@ public class LoginTests : PhoneTest
         Assert.Contains("Agenda", Screen);
         Screen = MainActivity.Start(Url);
         Assert.Contains("\"Usuario\": tecnico", Screen);
+        Assert.Matches("\"Senha\": *\r?\n", Screen);        // the password is not kept on the phone
     }
 }

@@ -5,6 +5,10 @@ using System.Text.RegularExpressions;
 using Android.Phone;
 using SkiaSharp;
 using CalsaVio.Droid;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -12,7 +16,8 @@ using Xunit;
 // Each test: a fresh API stand-in on a free port and a fresh phone with empty storage, the app started as MainActivity does.
 public abstract class PhoneTest : IDisposable
 {
-    readonly Microsoft.AspNetCore.Builder.WebApplication api;
+    readonly WebApplication api;
+    WebApplication failing;
     protected readonly string Url;
     protected string Screen;
 
@@ -79,5 +84,19 @@ public abstract class PhoneTest : IDisposable
         return file;
     }
 
-    public void Dispose() => api.StopAsync().Wait();
+    // The API goes away: with no status its address refuses every request (the network is down); with one, it answers every request with it.
+    protected void Outage(int status = 0)
+    {
+        api.StopAsync().Wait();
+        failing?.StopAsync().Wait();
+        if (status == 0) return;
+        var b = WebApplication.CreateBuilder();
+        b.Logging.ClearProviders();
+        b.WebHost.UseUrls(Url);
+        failing = b.Build();
+        failing.Run(ctx => { ctx.Response.StatusCode = status; return System.Threading.Tasks.Task.CompletedTask; });
+        failing.Start();
+    }
+
+    public void Dispose() { api.StopAsync().Wait(); failing?.StopAsync().Wait(); }
 }

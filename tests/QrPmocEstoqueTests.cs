@@ -142,4 +142,42 @@ public class QrPmocEstoqueTests : PhoneTest
         Scan("Estoque", "X0001");
         Assert.Contains("Insumo não encontrado", Screen);
     }
+
+    [Fact]
+    public void PmocSaveRefusedByTheServerStaysOnTheChecklist()
+    {
+        Login();
+        Menu("Pmocs Programados");
+        Tap("Padaria");
+        Tap("CV1001");
+        while (Screen.Contains("checkbox [ ]")) Tap("checkbox [ ]");
+        Outage(500);
+        Tap("Salvar");
+        Assert.Contains("500", Screen);
+        Do("answer Fechar");
+        Assert.Contains("== CV1001 Split Hi-Wall ==", Screen);
+        Assert.Equal(4, Screen.Split('\n').Count(l => l.Contains("checkbox [x]")));
+    }
+
+    [Fact]
+    public void StockPhotoNotChosenOrRefusedIsReportedAndAnItemOfflineSaysServerError()
+    {
+        Login();
+        Scan("Estoque", "P0001");
+        Tap("[camera]");
+        Tap("Enviar Imagens");
+        Assert.Contains("== alert: Erro ==", Screen);      // nothing chosen
+        Do("answer Fechar");
+        Tap("Selecionar Imagens");
+        Do("gallery " + Picture());
+        Outage(500);
+        Tap("Enviar Imagens");
+        Assert.Contains("500", Screen);
+        Do("answer Fechar");
+        Assert.Contains("== Enviar Fotos ==", Screen);
+        Do("back");
+        Outage();
+        Scan("Estoque", "P0001");
+        Assert.Contains("Erro no Servidor", Screen);
+    }
 }

@@ -82,6 +82,17 @@ public class RulesTests
         Assert.Equal("2028-01-01", Next("2027-01-01", "A"));
         Assert.Equal("2027-01-01", Next("2027-01-01", "X"));
         Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd"), Next("sem data", "M"));
+        var item = JObject.FromObject(new PmocField(1, "f", "1", "2027-01-01", "M", "Filtros", 1, "Ar", "").GetObjectValue());
+        Assert.Equal("1", (string)item["value"]);
+        Assert.Equal(new DateTime(2027, 2, 1), (DateTime)item["data"]);
+    }
+
+    [Fact]
+    public void AGivenPartShowsAndGivesBackItsValues()
+    {
+        var peca = new Peca(1, "Filtro", "Carrier", "F-36", "SN9", new DateTime(2027, 1, 2), new DateTime(2027, 6, 3));
+        Assert.Equal(new[] { "Filtro", "Carrier", "F-36", "SN9", "2027-01-02", "2027-06-03" },
+                     new[] { peca.GetPeca(), peca.GetMarca(), peca.GetModelo(), peca.GetNSerie(), peca.GetGarantiaServico(), peca.GetGarantiaPeca() });
     }
 
     [Fact]
