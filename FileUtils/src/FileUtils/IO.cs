@@ -76,7 +76,7 @@ namespace FileUtils
 
         public static string Path(string path)
         {
-            return System.IO.Path.Combine(path).ToString();
+            return System.IO.Path.Combine(path);
         }
 
     }

@@ -25,17 +25,17 @@ namespace FileUtils
                     {
                         try
                         {
-                            int i = System.Convert.ToInt32((str.Substring(x + 1, y - x - 1)));
+                            int i = System.Convert.ToInt32(str.Substring(x + 1, y - x - 1));
                             str = str.Replace("(" + i.ToString() + ")", "(" + (i + 1).ToString() + ")");
                         }
                         catch (Exception)
                         {
-                            str = getNewName(str);
+                            str = getNewFileName(str);
                         }
                     }
                     else
                     {
-                        str = getNewName(str);
+                        str = getNewFileName(str);
                     }
                 }
             }
@@ -49,17 +49,17 @@ namespace FileUtils
                     {
                         try
                         {
-                            int i = System.Convert.ToInt32((str.Substring(x + 1, y - x - 1)));
+                            int i = System.Convert.ToInt32(str.Substring(x + 1, y - x - 1));
                             str = str.Replace("(" + i.ToString() + ")", "(" + (i + 1).ToString() + ")");
                         }
                         catch (Exception)
                         {
-                            str = getNewName1(str);
+                            str = getNewFolderName(str);
                         }
                     }
                     else
                     {
-                        str = getNewName1(str);
+                        str = getNewFolderName(str);
                     }
                 }
             }
@@ -67,7 +67,7 @@ namespace FileUtils
             return str;
         }
 
-        private static string getNewName(string word)
+        private static string getNewFileName(string word)
         {
             int index;
             string name;
@@ -79,7 +79,7 @@ namespace FileUtils
             return (name + "(1)" + ext);
         }
 
-        private static string getNewName1(string word)
+        private static string getNewFolderName(string word)
         {
             return (word + "(1)");
         }
