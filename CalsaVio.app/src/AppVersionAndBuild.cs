@@ -16,8 +16,8 @@ namespace CalsaVio.app
         public string GetBuildNumber()
         {
             var context = Application.Context;
-            var versionNumber = context.PackageManager.GetPackageInfo (context.PackageName, 0).VersionCode;
-            return versionNumber.ToString();
+            var versionCode = context.PackageManager.GetPackageInfo (context.PackageName, 0).VersionCode;
+            return versionCode.ToString();
         }
     }
 }

@@ -43,10 +43,10 @@ namespace CalsaVio.app
             Entrar.Clicked += EntrarClick;
 
             var android_id = Android.Provider.Settings.Secure.GetString(Android.App.Application.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
-            DeviceUID.Text = "ID: "+android_id.ToString().ToUpper();
+            DeviceUID.Text = "ID: "+android_id.ToUpper();
 
-            AppVersionAndBuild aappversion = new AppVersionAndBuild();
-            appversion.Text = "Versão: "+aappversion.GetVersionNumber();
+            AppVersionAndBuild appVersionAndBuild = new AppVersionAndBuild();
+            appversion.Text = "Versão: "+appVersionAndBuild.GetVersionNumber();
 
         }
         private async void EntrarClick(object sender, EventArgs e)
@@ -109,9 +109,9 @@ namespace CalsaVio.app
             Register.Login = Usuario.Text;
             Register.Senha = "";
 
-            var getUsers = _db.Table<DbLoginItem>().Count();
+            var loginCount = _db.Table<DbLoginItem>().Count();
 
-            if (getUsers == 0)
+            if (loginCount == 0)
             {
                 _db.Insert(Register);
                 return;
@@ -150,9 +150,9 @@ namespace CalsaVio.app
             Register.Bid = auth.Bid;
             Register.Nome = auth.Nome;
 
-            var getUsers = _db.Table<DbUserItem>().Count();
+            var userCount = _db.Table<DbUserItem>().Count();
 
-            if (getUsers == 0)
+            if (userCount == 0)
             {
                 _db.Insert(Register);
                 return;

@@ -15,7 +15,7 @@ namespace CalsaVio.app.Core
 {
     public class Forms
     {
-        private ISpeechToText _speechRecongnitionInstance;
+        private ISpeechToText _speechRecognitionInstance;
         public string selected_type = "";
         public object SelectedComponent;
         public int c = 0;
@@ -29,7 +29,7 @@ namespace CalsaVio.app.Core
         {
             try
             {
-                _speechRecongnitionInstance = DependencyService.Get<ISpeechToText>();
+                _speechRecognitionInstance = DependencyService.Get<ISpeechToText>();
             }
             catch (Exception exception)
             {
@@ -53,14 +53,14 @@ namespace CalsaVio.app.Core
                         grid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) });
                         Label lblCheckbox = new Label { Text = field.name, HorizontalOptions = LayoutOptions.FillAndExpand, VerticalTextAlignment = TextAlignment.Center, FontSize = 15, TextColor = Color.Black, Margin = new Thickness(40, 0, 0, 0), IsVisible = field.IsVisible };
                         grid.Children.Add(lblCheckbox, 1, c);
-                        CalsaVio.app.Models.Components.CheckBox chkHigienizacao = new CalsaVio.app.Models.Components.CheckBox { field_name = field.field_name, type = "checkbox", IsVisible = field.IsVisible };
-                        field.obj = chkHigienizacao;
+                        CalsaVio.app.Models.Components.CheckBox checkbox = new CalsaVio.app.Models.Components.CheckBox { field_name = field.field_name, type = "checkbox", IsVisible = field.IsVisible };
+                        field.obj = checkbox;
                         try
                         {
-                            chkHigienizacao.CheckedChanged += ChkEvent;
+                            checkbox.CheckedChanged += ChkEvent;
                         }
                         catch (Exception exception) { }
-                        grid.Children.Add(chkHigienizacao, 1, c);
+                        grid.Children.Add(checkbox, 1, c);
                         c++;
                         break;
                     case "datepicker":
@@ -69,9 +69,9 @@ namespace CalsaVio.app.Core
                         grid.Children.Add(labelData, 1, c);
                         c++;
                         grid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) });
-                        CalsaVio.app.Models.Components.DatePicker nascimento = new CalsaVio.app.Models.Components.DatePicker { field_name = field.field_name, type = "datepicker", IsVisible = field.IsVisible };
-                        field.obj = nascimento;
-                        grid.Children.Add(nascimento, 1, c);
+                        CalsaVio.app.Models.Components.DatePicker datePicker = new CalsaVio.app.Models.Components.DatePicker { field_name = field.field_name, type = "datepicker", IsVisible = field.IsVisible };
+                        field.obj = datePicker;
+                        grid.Children.Add(datePicker, 1, c);
                         c++;
                         break;
                     case "textarea":
@@ -91,7 +91,7 @@ namespace CalsaVio.app.Core
                             SelectedComponent = editor;
                             try
                             {
-                                _speechRecongnitionInstance.StartSpeechToText();
+                                _speechRecognitionInstance.StartSpeechToText();
                             }
                             catch (Exception exception) { }
                         };
@@ -121,7 +121,7 @@ namespace CalsaVio.app.Core
                             SelectedComponent = entry;
                             try
                             {
-                                _speechRecongnitionInstance.StartSpeechToText();
+                                _speechRecognitionInstance.StartSpeechToText();
                             }
                             catch (Exception exception) { }
                         };
@@ -140,20 +140,20 @@ namespace CalsaVio.app.Core
                         {
                             using (var client = new HttpClient())
                             {
-                                HttpResponseMessage request;
+                                HttpResponseMessage response;
                                 if (!String.IsNullOrEmpty(field.SourcePost))
                                 {
                                     var content = new StringContent(field.SourcePost, Encoding.UTF8, "application/json");
-                                    request = await client.PostAsync(field.Source, content);
+                                    response = await client.PostAsync(field.Source, content);
                                 }
                                 else
                                 {
-                                    request = await client.GetAsync(field.Source);
+                                    response = await client.GetAsync(field.Source);
                                 }
-                                request.EnsureSuccessStatusCode();
+                                response.EnsureSuccessStatusCode();
 
-                                var response = await request.Content.ReadAsStringAsync();
-                                List<DropdownString> dropdownInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<List<DropdownString>>(response);
+                                var json = await response.Content.ReadAsStringAsync();
+                                List<DropdownString> dropdownInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<List<DropdownString>>(json);
                                 dropdown.ItemsSource = dropdownInfo;
                                 dropdown.ItemDisplayBinding = new Binding("name");
                                 dropdown.SelectedIndex = 0;
@@ -263,7 +263,6 @@ namespace CalsaVio.app.Core
         }
         public JObject Json()
         {
-            int i = 0;
             pecas.Clear();
             var json = new JObject();
 
@@ -273,16 +272,13 @@ namespace CalsaVio.app.Core
                 if (type == typeof(CalsaVio.app.Models.Components.CheckBox))
                 {
                     CalsaVio.app.Models.Components.CheckBox el = (CalsaVio.app.Models.Components.CheckBox)_el;
-                    json.Add(el.field_name, (JToken)(el.IsChecked ? 1 : 0));
-
-                    i++;
+                    json.Add(el.field_name, el.IsChecked ? 1 : 0);
                 } else if(type == typeof(CalsaVio.app.Models.Components.DatePicker))
                 {
                     CalsaVio.app.Models.Components.DatePicker el = (CalsaVio.app.Models.Components.DatePicker)_el;
                     try
                     {
-                        json.Add(el.field_name, (JToken)(el.Date.ToString("yyyy-MM-dd")));
-                        i++;
+                        json.Add(el.field_name, el.Date.ToString("yyyy-MM-dd"));
                     }
                     catch (Exception exception) { }
                 }
@@ -291,8 +287,7 @@ namespace CalsaVio.app.Core
                     CalsaVio.app.Models.Components.Editor el = (CalsaVio.app.Models.Components.Editor)_el;
                     try
                     {
-                        json.Add(el.field_name, (JToken)(el.Text.Replace("'", "`").Replace("\"", "`")));
-                        i++;
+                        json.Add(el.field_name, el.Text.Replace("'", "`").Replace("\"", "`"));
                     }
                     catch (Exception exception) { }
                 } else if (type == typeof(CalsaVio.app.Models.Components.Entry))
@@ -300,8 +295,7 @@ namespace CalsaVio.app.Core
                     CalsaVio.app.Models.Components.Entry el = (CalsaVio.app.Models.Components.Entry)_el;
                     try
                     {
-                        json.Add(el.field_name, (JToken)(el.Text.Replace("'", "`").Replace("\"", "`")));
-                        i++;
+                        json.Add(el.field_name, el.Text.Replace("'", "`").Replace("\"", "`"));
                     }
                     catch (Exception exception) { }
                 } else if (type == typeof(CalsaVio.app.Models.Components.Picker))
@@ -310,7 +304,6 @@ namespace CalsaVio.app.Core
                     try
                     {
                         json.Add(el.field_name, ((DropdownString)el.SelectedItem).id);
-                        i++;
                     }
                     catch (Exception exception) { }
                 } else if (type == typeof(RadioButton))
@@ -320,16 +313,14 @@ namespace CalsaVio.app.Core
                     {
                         if (el.IsChecked)
                         {
-                            json.Add(el.GroupName, ((object)el.Value).ToString());
+                            json.Add(el.GroupName, el.Value.ToString());
                         }
-                        i++;
                     }
                     catch (Exception exception) { }
                 } else if (type == typeof(Peca))
                 {
                     Peca el = (Peca)_el;
                     pecas.Add(el);
-                    i++;
                 } 
             }
             if (pecas.Count > 0)
@@ -338,15 +329,15 @@ namespace CalsaVio.app.Core
                 foreach(Peca peca in pecas)
                 {
                     JObject peca_json = new JObject();
-                    peca_json.Add("peca", (JToken)peca.GetPeca());
-                    peca_json.Add("marca", (JToken)peca.GetMarca());
-                    peca_json.Add("modelo", (JToken)peca.GetModelo());
-                    peca_json.Add("nserie", (JToken)peca.GetNSerie());
-                    peca_json.Add("garantia_servico", (JToken)peca.GetGarantiaServico());
-                    peca_json.Add("garantia_peca", (JToken)peca.GetGarantiaPeca());
-                    peca_array.Add(peca_json as JToken);
+                    peca_json.Add("peca", peca.GetPeca());
+                    peca_json.Add("marca", peca.GetMarca());
+                    peca_json.Add("modelo", peca.GetModelo());
+                    peca_json.Add("nserie", peca.GetNSerie());
+                    peca_json.Add("garantia_servico", peca.GetGarantiaServico());
+                    peca_json.Add("garantia_peca", peca.GetGarantiaPeca());
+                    peca_array.Add(peca_json);
                 }
-                json.Add("pecas", peca_array as JToken);
+                json.Add("pecas", peca_array);
             }
             return json;
         }
@@ -357,12 +348,12 @@ namespace CalsaVio.app.Core
                 Type type = a.GetType();
                 if (type == typeof(CalsaVio.app.Models.Components.Picker))
                 {
-                    CalsaVio.app.Models.Components.Picker convertEntry = (CalsaVio.app.Models.Components.Picker)a;
-                    if (convertEntry.field_name == field_name)
+                    CalsaVio.app.Models.Components.Picker picker = (CalsaVio.app.Models.Components.Picker)a;
+                    if (picker.field_name == field_name)
                     {
-                        convertEntry.ItemsSource = list;
-                        convertEntry.ItemDisplayBinding = new Binding("name");
-                        convertEntry.SelectedIndex = 0;
+                        picker.ItemsSource = list;
+                        picker.ItemDisplayBinding = new Binding("name");
+                        picker.SelectedIndex = 0;
                         return;
                     }
                 }
@@ -376,10 +367,10 @@ namespace CalsaVio.app.Core
                 Type type = a.GetType();
                 if (type == typeof(CalsaVio.app.Models.Components.Editor))
                 {
-                    CalsaVio.app.Models.Components.Editor convertEntry = (CalsaVio.app.Models.Components.Editor)a;
-                    if (convertEntry.field_name == field_name)
+                    CalsaVio.app.Models.Components.Editor editor = (CalsaVio.app.Models.Components.Editor)a;
+                    if (editor.field_name == field_name)
                     {
-                        convertEntry.Text = text;
+                        editor.Text = text;
                         return;
                     }
                 }
@@ -393,10 +384,10 @@ namespace CalsaVio.app.Core
                 Type type = a.GetType();
                 if (type == typeof(CalsaVio.app.Models.Components.Entry))
                 {
-                    CalsaVio.app.Models.Components.Entry convertEntry = (CalsaVio.app.Models.Components.Entry)a;
-                    if (convertEntry.field_name == field_name)
+                    CalsaVio.app.Models.Components.Entry entry = (CalsaVio.app.Models.Components.Entry)a;
+                    if (entry.field_name == field_name)
                     {
-                        convertEntry.Text = text;
+                        entry.Text = text;
                         return;
                     }
                 }
@@ -410,11 +401,11 @@ namespace CalsaVio.app.Core
                 Type type = a.GetType();
                 if (type == typeof(CalsaVio.app.Models.Components.Picker))
                 {
-                    CalsaVio.app.Models.Components.Picker convertEntry = (CalsaVio.app.Models.Components.Picker)a;
-                    if (convertEntry.field_name == field_name)
+                    CalsaVio.app.Models.Components.Picker picker = (CalsaVio.app.Models.Components.Picker)a;
+                    if (picker.field_name == field_name)
                     {
-                        int pos = convertEntry.Items.IndexOf(text);
-                        convertEntry.SelectedIndex = pos;
+                        int pos = picker.Items.IndexOf(text);
+                        picker.SelectedIndex = pos;
                         return;
                     }
                 }
@@ -427,10 +418,10 @@ namespace CalsaVio.app.Core
                 Type type = a.GetType();
                 if (type == typeof(CalsaVio.app.Models.Components.Picker))
                 {
-                    CalsaVio.app.Models.Components.Picker convertEntry = (CalsaVio.app.Models.Components.Picker)a;
-                    if (convertEntry.field_name == field_name)
+                    CalsaVio.app.Models.Components.Picker picker = (CalsaVio.app.Models.Components.Picker)a;
+                    if (picker.field_name == field_name)
                     {
-                        convertEntry.SelectedIndex = index;
+                        picker.SelectedIndex = index;
                         return;
                     }
                 }
@@ -443,10 +434,10 @@ namespace CalsaVio.app.Core
                 Type type = a.GetType();
                 if (type == typeof(CalsaVio.app.Models.Components.CheckBox))
                 {
-                    CalsaVio.app.Models.Components.CheckBox convertEntry = (CalsaVio.app.Models.Components.CheckBox)a;
-                    if (convertEntry.field_name == field_name)
+                    CalsaVio.app.Models.Components.CheckBox checkbox = (CalsaVio.app.Models.Components.CheckBox)a;
+                    if (checkbox.field_name == field_name)
                     {
-                        convertEntry.IsChecked = value;
+                        checkbox.IsChecked = value;
                         return;
                     }
                 }
@@ -465,7 +456,6 @@ namespace CalsaVio.app.Core
                     if (field.field_name == field_n)
                     {
                         var previousLabel = (Label)grid.Children[i - 1];
-                        IField live_field = (IField)grid.Children[i];
                             field.IsVisible = previousLabel.IsVisible = Visible;
                         if (field.type == "textarea")
                         {

@@ -31,10 +31,10 @@ namespace CalsaVio.app.Core
         {
             try
             {
-                DataContractJsonSerializer un = new DataContractJsonSerializer(typeof(T));
+                DataContractJsonSerializer json = new DataContractJsonSerializer(typeof(T));
                 MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(jsonString));
 
-                return (T)un.ReadObject(ms);
+                return (T)json.ReadObject(ms);
             }
             catch
             {
@@ -99,7 +99,7 @@ namespace CalsaVio.app.Core
             try
             {
                 var x = o.GetValue(name).ToObject<JArray>();
-                return x as JArray;
+                return x;
             }
             catch (Exception)
             {

@@ -124,9 +124,6 @@ namespace CalsaVio.app.Models.Views
 					data.SaveTo(stream);
 				}
 
-				List<string> items = new List<string>();
-				items.Add(Path.Combine(pictures, sname));
-
 				byte[] bytes = File.ReadAllBytes(Path.Combine(pictures, sname));
 
 				var client = new HttpClient();
@@ -166,9 +163,6 @@ namespace CalsaVio.app.Models.Views
 		private List<string> CompressAllImages(List<string> totalImages)
 		{
 
-			int slideCounter = 1;
-			int totalCount = totalImages.Count;
-
 			List<string> newGalleryData = new List<string>();
 
 			foreach (string item in totalImages)
@@ -177,8 +171,6 @@ namespace CalsaVio.app.Models.Views
 
 
 				newGalleryData.Add(imageCompress);
-
-				slideCounter++;
 			}
 
 			return newGalleryData;

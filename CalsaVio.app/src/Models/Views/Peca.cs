@@ -16,40 +16,40 @@ namespace CalsaVio.app.Models.Views
         public string nserie { get; set; }
         public DateTime garantia_servico { get; set; }
         public DateTime garantia_peca { get; set; }
-        private Entry centry = new Entry();
-        private Entry centry1 = new Entry();
-        private Entry centry2 = new Entry();
-        private Entry centry3 = new Entry();
-        private DatePicker centry4 = new DatePicker();
-        private DatePicker centry5 = new DatePicker();
+        private Entry peca_entry = new Entry();
+        private Entry marca_entry = new Entry();
+        private Entry modelo_entry = new Entry();
+        private Entry nserie_entry = new Entry();
+        private DatePicker garantia_servico_picker = new DatePicker();
+        private DatePicker garantia_peca_picker = new DatePicker();
         public int GetId() => id;
         public string GetPeca() {
-            try { return (centry as Entry).Text.Replace("'", "`").Replace("\"", "`"); }
+            try { return peca_entry.Text.Replace("'", "`").Replace("\"", "`"); }
             catch (Exception) { return ""; }
         }
         public string GetMarca()
         {
-            try { return (centry1 as Entry).Text.Replace("'", "`").Replace("\"", "`"); }
+            try { return marca_entry.Text.Replace("'", "`").Replace("\"", "`"); }
             catch (Exception) { return ""; }
         }
         public string GetModelo()
         {
-            try { return (centry2 as Entry).Text.Replace("'", "`").Replace("\"", "`"); }
+            try { return modelo_entry.Text.Replace("'", "`").Replace("\"", "`"); }
             catch (Exception) { return ""; }
         }
         public string GetNSerie()
         {
-            try { return (centry3 as Entry).Text.Replace("'", "`").Replace("\"", "`"); }
+            try { return nserie_entry.Text.Replace("'", "`").Replace("\"", "`"); }
             catch (Exception) { return ""; }
         }
         public string GetGarantiaServico()
         {
-            try { return (centry4 as DatePicker).Date.ToString("yyyy-MM-dd"); }
+            try { return garantia_servico_picker.Date.ToString("yyyy-MM-dd"); }
             catch (Exception) { return ""; }
         }
         public string GetGarantiaPeca()
         {
-            try { return (centry5 as DatePicker).Date.ToString("yyyy-MM-dd"); }
+            try { return garantia_peca_picker.Date.ToString("yyyy-MM-dd"); }
             catch (Exception) { return ""; }
         }
         public StackLayout slayout = new StackLayout();
@@ -69,8 +69,8 @@ namespace CalsaVio.app.Models.Views
             this.garantia_servico = garantia_servico;
             this.garantia_peca = garantia_peca;
             this.Draw();
-            centry.Text = peca; centry1.Text = marca; centry2.Text = modelo; centry3.Text = nserie;
-            centry4.Date = garantia_servico; centry5.Date = garantia_peca;
+            peca_entry.Text = peca; marca_entry.Text = marca; modelo_entry.Text = modelo; nserie_entry.Text = nserie;
+            garantia_servico_picker.Date = garantia_servico; garantia_peca_picker.Date = garantia_peca;
         }
         private void Draw() {
             int i = 0;
@@ -81,9 +81,9 @@ namespace CalsaVio.app.Models.Views
             i++;
 
             grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
-            centry.field_name = "peca";
-            centry.type = "text";
-            grid.Children.Add(centry, 0, i);
+            peca_entry.field_name = "peca";
+            peca_entry.type = "text";
+            grid.Children.Add(peca_entry, 0, i);
             i++;
 
 
@@ -93,9 +93,9 @@ namespace CalsaVio.app.Models.Views
             i++;
 
             grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
-            centry1.field_name = "marca";
-            centry1.type = "text";
-            grid.Children.Add(centry1, 0, i);
+            marca_entry.field_name = "marca";
+            marca_entry.type = "text";
+            grid.Children.Add(marca_entry, 0, i);
             i++;
 
 
@@ -105,9 +105,9 @@ namespace CalsaVio.app.Models.Views
             i++;
 
             grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
-            centry2.field_name = "modelo";
-            centry2.type = "text";
-            grid.Children.Add(centry2, 0, i);
+            modelo_entry.field_name = "modelo";
+            modelo_entry.type = "text";
+            grid.Children.Add(modelo_entry, 0, i);
             i++;
 
             grid.RowDefinitions.Add(new RowDefinition { Height = 11 });
@@ -116,9 +116,9 @@ namespace CalsaVio.app.Models.Views
             i++;
 
             grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
-            centry3.field_name = "nserie";
-            centry3.type = "text";
-            grid.Children.Add(centry3, 0, i);
+            nserie_entry.field_name = "nserie";
+            nserie_entry.type = "text";
+            grid.Children.Add(nserie_entry, 0, i);
             i++;
 
             grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
@@ -127,9 +127,9 @@ namespace CalsaVio.app.Models.Views
             i++;
 
             grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
-            centry4.field_name = "garantia_servico";
-            centry4.type = "datepicker";
-            grid.Children.Add(centry4, 0, i);
+            garantia_servico_picker.field_name = "garantia_servico";
+            garantia_servico_picker.type = "datepicker";
+            grid.Children.Add(garantia_servico_picker, 0, i);
             i++;
 
             grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
@@ -138,9 +138,9 @@ namespace CalsaVio.app.Models.Views
             i++;
 
             grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
-            centry5.field_name = "garantia_peca";
-            centry5.type = "datepicker";
-            grid.Children.Add(centry5, 0, i);
+            garantia_peca_picker.field_name = "garantia_peca";
+            garantia_peca_picker.type = "datepicker";
+            grid.Children.Add(garantia_peca_picker, 0, i);
             i++;
 
             slayout.Children.Add(grid);

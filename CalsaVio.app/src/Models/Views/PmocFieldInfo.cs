@@ -21,7 +21,7 @@ namespace CalsaVio.app.Models.Views
             FontSize = 15,
             TextColor = Color.Black,
         };
-        private Label lbl1 = new Label
+        private Label lblData = new Label
         {
             Text = "Próxima Manutenção",
             HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -37,15 +37,15 @@ namespace CalsaVio.app.Models.Views
 
         public PmocFieldInfo()
         {
-            btn.Clicked += BntEvent;
-            Disappearing += BntEvent;
+            btn.Clicked += CloseEvent;
+            Disappearing += CloseEvent;
 
             StackLayout slayout = new StackLayout();
             slayout.BackgroundColor = Color.Transparent;
 
             slayout.Children.Add(label);
             slayout.Children.Add(obs);
-            slayout.Children.Add(lbl1);
+            slayout.Children.Add(lblData);
             slayout.Children.Add(data);
             slayout.Children.Add(btn);
 
@@ -64,7 +64,7 @@ namespace CalsaVio.app.Models.Views
             data.Date = dt;
         }
 
-        private async void BntEvent(object sender, EventArgs e)
+        private async void CloseEvent(object sender, EventArgs e)
         {
             try { if (sender != btn) OnClose.Invoke(sender, new FieldArgs { obs = obs.Text, data = data.Date }); }
             catch (Exception) { ; }

@@ -52,10 +52,10 @@ namespace CalsaVio.app.Models.Views
             foreach (PField f in list)
             {
                 grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
-                PmocField f1 = new PmocField(f.pmoc_id, f.field, f.value, f.data, f.period, f.fieldname, f.group_id, f.groupname, f.obs);
-                f1.CheckChange += ChkEvent;
-                grid.Children.Add(f1, 0, i);
-                _fields.Add(f1);
+                PmocField pmocField = new PmocField(f.pmoc_id, f.field, f.value, f.data, f.period, f.fieldname, f.group_id, f.groupname, f.obs);
+                pmocField.CheckChange += ChkEvent;
+                grid.Children.Add(pmocField, 0, i);
+                _fields.Add(pmocField);
                 i++;
             }
 
