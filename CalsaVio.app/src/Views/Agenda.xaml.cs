@@ -74,18 +74,18 @@ namespace CalsaVio.app.Views
                     catch (Exception) { }
                     ObservableCollection<AgendaItem> list = new ObservableCollection<AgendaItem>(_trends_aux);
                     if (list.Count > 0)
-                        foreach (var tagz in list)
+                        foreach (var item in list)
                         {
-                            trends.Add(tagz);
+                            trends.Add(item);
                         }
                 }
                 else
                 {
                     ObservableCollection<AgendaItem> list = new ObservableCollection<AgendaItem>(_trends_aux);
                     if (list.Count > 0)
-                        foreach (var tagz in list)
+                        foreach (var item in list)
                         {
-                            trends.Add(tagz);
+                            trends.Add(item);
                         }
                 }
                 isLoading = false;

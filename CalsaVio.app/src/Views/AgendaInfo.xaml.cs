@@ -42,7 +42,7 @@ namespace CalsaVio.app.Views
             grid2.Children.Clear();
 
             VField(_ai.evento,18, Color.White, grid1);
-            string SigLa = " ";
+            string diaSemana = " ";
             try
             {
                 var diaSpt = _ai.hora.Split(' ');
@@ -50,13 +50,13 @@ namespace CalsaVio.app.Views
                 var mes = diaSpt[0].Split('/')[1];
 
                 string year   = DateTime.Now.ToString("yyyy");
-                DateTime ano  = new DateTime(Convert.ToInt32(year), Convert.ToInt32(mes), Convert.ToInt32(dia));
+                DateTime data = new DateTime(Convert.ToInt32(year), Convert.ToInt32(mes), Convert.ToInt32(dia));
                 string[] dias = new string[] { "Domingo", "Segunda-Feira", "Terça-Feira", "Quarta-Feira", "Quinta-Feira", "Sexta-Feira", "Sábado" };
-                SigLa = " - "+dias[(int)ano.DayOfWeek];
+                diaSemana = " - "+dias[(int)data.DayOfWeek];
             }
             catch (Exception e) { }
 
-            VField(_ai.hora+SigLa, 19, Color.White, grid1);
+            VField(_ai.hora+diaSemana, 19, Color.White, grid1);
             c = 0;
             VField(_ai.nome);          
             VField(_ai.cidadeTxt+"-"+_ai.uf);
@@ -123,17 +123,17 @@ namespace CalsaVio.app.Views
                     var content = new StringContent(outputjson, Encoding.UTF8, "application/json");
                     var response = await client.PostAsync(Globals.UrlService + "/CalsaVioOs/GetOs/0/0/0/0", content);
 
-                    string serializeDatza = await response.Content.ReadAsStringAsync();
+                    string responseString = await response.Content.ReadAsStringAsync();
                     isLoading = false;
                     Globals.Unload();
 
-                    if (string.IsNullOrEmpty(serializeDatza) || serializeDatza.ToString() == "null")
+                    if (string.IsNullOrEmpty(responseString) || responseString == "null")
                     {
                         await DisplayAlert("Erro", "Não há OS associada a este agendamento", "Fechar");
                         return;
                     }
 
-                    OsItem os = JsonConvert.DeserializeObject<OsItem>(serializeDatza);
+                    OsItem os = JsonConvert.DeserializeObject<OsItem>(responseString);
 
                     OsInfo info = new OsInfo(os);
                     await Navigation.PushAsync(info);

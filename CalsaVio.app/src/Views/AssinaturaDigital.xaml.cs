@@ -116,8 +116,6 @@ namespace CalsaVio.app.Views
                 }
 
 
-                List<string> totalImages = new List<string> { };
-                totalImages.Add(Path.Combine(pictures, sname));
                 byte[] imageBytes = File.ReadAllBytes(Path.Combine(pictures, sname));
 
                 HttpClient httpClient = new HttpClient();
@@ -160,14 +158,10 @@ namespace CalsaVio.app.Views
 
         private List<string> CompressAllImages(List<string> totalImages)
         {
-            int cont = 1;
-            int totalSize = totalImages.Count;
-
             List<string> listCompressImages = new List<string>();
             foreach (string image in totalImages)
             {
                 listCompressImages.Add(DependencyService.Get<ICompressImages>().CompressImage(image));
-                cont++;
             }
 
             return listCompressImages;

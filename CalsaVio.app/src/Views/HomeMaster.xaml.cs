@@ -61,18 +61,18 @@ namespace CalsaVio.app.Views
 
                  menuItems.Heading = "Menu";
 
-                var Opitems = new MenuGroup
+                var settingsItems = new MenuGroup
                 {
                     new HomeMasterMenuItem {Id =  0, Title = "Termos de Uso e Privacidade"   , Icon = "\uf70e"  ,TargetType=typeof(Privacidade)  },
                     new HomeMasterMenuItem {Id =  1, Title = "Sair"               , Icon = "\uf011"     ,TargetType=typeof(Clientes)},
                 };
 
-                Opitems.Heading = "Configurações";
+                settingsItems.Heading = "Configurações";
 
                 MenuItems = new List<MenuGroup>
                 {
                     menuItems,
-                    Opitems
+                    settingsItems
                 };
             }
             #region INotifyPropertyChanged Implementation

@@ -34,14 +34,14 @@ namespace CalsaVio.app.Views
             using (HttpClient client = new HttpClient())
             {
                 string android_id = Android.Provider.Settings.Secure.GetString(Android.App.Application.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
-                deviceID = android_id.ToString().ToUpper();
+                deviceID = android_id.ToUpper();
                 var json = "{\"uid\":\"" + Globals.Auth.Id + "\", \"query\":\"" + deviceID + "\", \"bid\":\"" + Globals.Auth.Bid + "\", \"code\":\"" + Globals.Auth.Cargo + "\"}";
                 isLoading = true;
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
 
                 var response = await client.PostAsync(Globals.UrlService + "/CalsaVioMensagens/List/"+page.ToString()+"/"+interval.ToString()+"/0/0",content);
                 var responseString = await response.Content.ReadAsStringAsync();
-                var JsonString = Newtonsoft.Json.JsonConvert.DeserializeObject<List<MensagemItem>>(responseString);
+                var mensagens = Newtonsoft.Json.JsonConvert.DeserializeObject<List<MensagemItem>>(responseString);
 
                 if (page == 0)
                 {
@@ -50,7 +50,7 @@ namespace CalsaVio.app.Views
                         trends.Clear();
                     }
                     catch (Exception e) { }
-                    ObservableCollection<MensagemItem> items = new ObservableCollection<MensagemItem>(JsonString);
+                    ObservableCollection<MensagemItem> items = new ObservableCollection<MensagemItem>(mensagens);
 
                     if (items.Count > 0)
                     {
@@ -59,7 +59,7 @@ namespace CalsaVio.app.Views
                 }
                 else
                 {
-                    ObservableCollection<MensagemItem> items = new ObservableCollection<MensagemItem>(JsonString);
+                    ObservableCollection<MensagemItem> items = new ObservableCollection<MensagemItem>(mensagens);
 
                     if (items.Count > 0)
                     {

@@ -54,7 +54,7 @@ namespace CalsaVio.app.Views
             this.VField(_oi.nome);
             this.VField(_oi.categoria);
             this.VField(_oi.tag + " " + _oi.modelo);
-            this.VField(this.CheckSatus(_oi.status), Color.FromHex("#FADCD9"));
+            this.VField(this.CheckStatus(_oi.status), Color.FromHex("#FADCD9"));
 
             if (_oi.status == 3) { // Finalizado             
                 this.BtnClose.IsVisible = false;
@@ -92,7 +92,7 @@ namespace CalsaVio.app.Views
                 var content = new StringContent(userParams, Encoding.UTF8, "application/json");
                 var response = await client.PostAsync(Globals.UrlService + "/CalsaVioOcorrencias/Interactions/" + this.page + "/" + this.interval + "/0/0", content);
                 var responseString = await response.Content.ReadAsStringAsync();
-                var oits = JsonConvert.DeserializeObject<System.Collections.Generic.List<InteractionItem>>(responseString);
+                var interactions = JsonConvert.DeserializeObject<System.Collections.Generic.List<InteractionItem>>(responseString);
                 
                 if (page == 0) {
                     try {
@@ -101,12 +101,12 @@ namespace CalsaVio.app.Views
                         this.trends.Add(oi);
                     } catch (Exception) { }
 
-                    var itens = new ObservableCollection<InteractionItem>(oits);
+                    var itens = new ObservableCollection<InteractionItem>(interactions);
                     if (itens.Count > 0)
                         foreach (InteractionItem i in itens) this.trends.Add(i);
                 }
                 else {
-                    var itens = new ObservableCollection<InteractionItem>(oits);
+                    var itens = new ObservableCollection<InteractionItem>(interactions);
                     if (itens.Count > 0)
                         foreach (InteractionItem i in itens) this.trends.Add(i);
                 }
@@ -198,7 +198,7 @@ namespace CalsaVio.app.Views
             }
         }
 
-        private String CheckSatus(int status)
+        private String CheckStatus(int status)
         {
             switch (status)
             {

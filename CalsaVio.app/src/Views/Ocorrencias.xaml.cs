@@ -76,18 +76,18 @@ namespace CalsaVio.app.Views
                     }
                     catch (Exception) { }
 
-                    ObservableCollection<OcorrenciaItem> _emi = new ObservableCollection<OcorrenciaItem>(_ocorrencias);
+                    ObservableCollection<OcorrenciaItem> itens = new ObservableCollection<OcorrenciaItem>(_ocorrencias);
 
-                    if (_emi.Count > 0)
-                        foreach (OcorrenciaItem item in _emi)
+                    if (itens.Count > 0)
+                        foreach (OcorrenciaItem item in itens)
                             trends.Add(item);
                 }
                 else
                 {
-                    ObservableCollection<OcorrenciaItem> _emi = new ObservableCollection<OcorrenciaItem>(_ocorrencias);
+                    ObservableCollection<OcorrenciaItem> itens = new ObservableCollection<OcorrenciaItem>(_ocorrencias);
 
-                    if (_emi.Count > 0)
-                        foreach (OcorrenciaItem item in _emi)
+                    if (itens.Count > 0)
+                        foreach (OcorrenciaItem item in itens)
                             trends.Add(item);
                 }
 

@@ -218,9 +218,9 @@ namespace CalsaVio.app.Views
 
                     isLoading = true;
 
-                    var c = new StringContent(str_data, Encoding.UTF8, "application/json");
+                    var content = new StringContent(str_data, Encoding.UTF8, "application/json");
                     HttpResponseMessage response = null;
-                    response = await _client.PostAsync(Globals.UrlService + "/CalsaVioOs/UpdateStatus/0/0/0/0", c);
+                    response = await _client.PostAsync(Globals.UrlService + "/CalsaVioOs/UpdateStatus/0/0/0/0", content);
                     response.EnsureSuccessStatusCode();
                     string jsonString = await response.Content.ReadAsStringAsync();
 
@@ -255,9 +255,9 @@ namespace CalsaVio.app.Views
 
                     isLoading = true;
 
-                    var c = new StringContent(str_data, Encoding.UTF8, "application/json");
+                    var content = new StringContent(str_data, Encoding.UTF8, "application/json");
                     HttpResponseMessage response = null;
-                    response = await _client.PostAsync(Globals.UrlService + "/CalsaVioOs/UpdateObs/0/0/0/0", c);
+                    response = await _client.PostAsync(Globals.UrlService + "/CalsaVioOs/UpdateObs/0/0/0/0", content);
                     response.EnsureSuccessStatusCode();
                     string jsonString = await response.Content.ReadAsStringAsync();
 
