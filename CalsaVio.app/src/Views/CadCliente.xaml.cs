@@ -14,7 +14,7 @@ namespace CalsaVio.app.Views
     public partial class CadCliente : ContentPage
     {
 
-        private ISpeechToText _speechRecongnitionInstance;
+        private ISpeechToText _speechRecognitionInstance;
 
         public FormField[] cliente_fields = {
             new FormField(){field_name = "cnpj",name = "CNPJ",type = "text",Mask = "XX.XXX.XXX/XXXX-XX"},
@@ -54,32 +54,32 @@ namespace CalsaVio.app.Views
             cliente_form.CreateForm(cliente_grid, cliente_fields);
             try
             {
-                _speechRecongnitionInstance = DependencyService.Get<ISpeechToText>();
+                _speechRecognitionInstance = DependencyService.Get<ISpeechToText>();
             }
             catch(Exception){}
             MessagingCenter.Subscribe<ISpeechToText, string>(this, "STT", (sender, args) => {
-                SpeechToTextFinalResultRecieved(args);
+                SpeechToTextFinalResultReceived(args);
             });
             MessagingCenter.Subscribe<ISpeechToText>(this, "Final", (sender) => {
             });
             MessagingCenter.Subscribe<IMessageSender, string>(this, "STT", (sender, args) => {
-                SpeechToTextFinalResultRecieved(args);
+                SpeechToTextFinalResultReceived(args);
             });
             cliente_form.DropdownChange += DropdownAction;
             cliente_form.EntryBlur += EntryAction;
         }
 
-        private void SpeechToTextFinalResultRecieved(string args)
+        private void SpeechToTextFinalResultReceived(string args)
         {
             cliente_form.Update(args);
         }
 
         private async void DropdownAction(object sender, EventArgs e){
-            Models.Components.Picker _chk = (Models.Components.Picker)sender;
-            if(_chk.field_name == "uf"){
+            Models.Components.Picker picker = (Models.Components.Picker)sender;
+            if(picker.field_name == "uf"){
                 using (var client = new HttpClient())
                 {
-                    var content = new StringContent("{\"uf\":\""+((DropdownString)_chk.SelectedItem).id+"\"}", Encoding.UTF8, "application/json");
+                    var content = new StringContent("{\"uf\":\""+((DropdownString)picker.SelectedItem).id+"\"}", Encoding.UTF8, "application/json");
                     List<DropdownString> cidades;
                     try{
                         var response = await client.PostAsync(Globals.UrlService+"CalsaVioCliente/Cidades/0/0/0/0",content);
@@ -91,17 +91,17 @@ namespace CalsaVio.app.Views
                     }
                     cliente_form.SetPickerSource("cidade",cidades);    
                 }
-            }else if(_chk.field_name == "tipo"){
-                pessoa_ok = !string.IsNullOrEmpty(((DropdownString)_chk.SelectedItem).id) ? true : false;
+            }else if(picker.field_name == "tipo"){
+                pessoa_ok = !string.IsNullOrEmpty(((DropdownString)picker.SelectedItem).id) ? true : false;
             }
         }
 
         private async void EntryAction(object sender, EventArgs e){
-            Models.Components.Entry _chk = (Models.Components.Entry)sender;
-            if(_chk.field_name == "cnpj"){
+            Models.Components.Entry entry = (Models.Components.Entry)sender;
+            if(entry.field_name == "cnpj"){
                 using (var client = new HttpClient())
                 {
-                    var content = new StringContent("{\"bid\":\""+Globals.Auth.Bid+"\", \"cnpj\":\""+_chk.Text+"\"}",
+                    var content = new StringContent("{\"bid\":\""+Globals.Auth.Bid+"\", \"cnpj\":\""+entry.Text+"\"}",
                     Encoding.UTF8,"application/json");
                     string retorno;
                     try{
@@ -115,15 +115,15 @@ namespace CalsaVio.app.Views
                     if(retorno == "yes"){
                         cnpj_ok = false;
                         await DisplayAlert("Erro","CNPJ já existente!!","Fechar");
-                        _chk.Text = "";
+                        entry.Text = "";
                     }else{
                         cnpj_ok = true;
                     }
                 }
-            }else if(_chk.field_name == "cpf"){
+            }else if(entry.field_name == "cpf"){
                 using (var client = new HttpClient())
                 {
-                    var content = new StringContent("{\"bid\":\""+Globals.Auth.Bid+"\", \"cpf\":\""+_chk.Text+"\"}",
+                    var content = new StringContent("{\"bid\":\""+Globals.Auth.Bid+"\", \"cpf\":\""+entry.Text+"\"}",
                     Encoding.UTF8,"application/json");
                     string retorno;
                     try{
@@ -137,13 +137,13 @@ namespace CalsaVio.app.Views
                     if(retorno == "yes"){
                         cpf_ok = false;
                         await DisplayAlert("Erro","CPF já existente!!","Fechar");
-                        _chk.Text = "";
+                        entry.Text = "";
                     }else{
                         cpf_ok = true;
                     }
                 }
-            }else if(_chk.field_name == "nome"){
-                nome_ok = !string.IsNullOrEmpty(_chk.Text) ? true : false;
+            }else if(entry.field_name == "nome"){
+                nome_ok = !string.IsNullOrEmpty(entry.Text) ? true : false;
             }
         }
 
@@ -153,14 +153,14 @@ namespace CalsaVio.app.Views
                 await DisplayAlert("Erro","Preencha Corretamente os Campos","Fechar");
                 return;
             }
-            var _chk = await DisplayAlert("Confirmar","Deseja Salvar esse Cliente?", "Sim", "Não");
-            if(!_chk) return;
+            var confirmar = await DisplayAlert("Confirmar","Deseja Salvar esse Cliente?", "Sim", "Não");
+            if(!confirmar) return;
             string json = "";
-            var dy = cliente_form.Json();
-            dy.Add("id", "");
-            dy.Add("code", Globals.Auth.Cargo);
-            dy.Add("bid", Globals.Auth.Bid);
-            json = Newtonsoft.Json.JsonConvert.SerializeObject(dy);
+            var dados = cliente_form.Json();
+            dados.Add("id", "");
+            dados.Add("code", Globals.Auth.Cargo);
+            dados.Add("bid", Globals.Auth.Bid);
+            json = Newtonsoft.Json.JsonConvert.SerializeObject(dados);
             using (var client = new HttpClient())
             {
                 try{
@@ -169,8 +169,8 @@ namespace CalsaVio.app.Views
                     Encoding.UTF8,"application/json");
                     var response = await client.PostAsync(Globals.UrlService+"CalsaVioCliente",content);
                     var responseString = await response.Content.ReadAsStringAsync();
-                    var ret_chk = Newtonsoft.Json.JsonConvert.DeserializeObject<string>(responseString);
-                    if(ret_chk.ToString() != "error"){
+                    var retorno = Newtonsoft.Json.JsonConvert.DeserializeObject<string>(responseString);
+                    if(retorno.ToString() != "error"){
                         await DisplayAlert("Sucesso","Cliente Salvo!","Fechar");
                         await Navigation.PopAsync();
                         Globals.Unload();

@@ -40,17 +40,17 @@ namespace CalsaVio.app.Views
             using (var client = new HttpClient())
             {
                 Globals.Load();
-                var add = "{\"uid\":\"" + Globals.Auth.Id + 
+                var json = "{\"uid\":\"" + Globals.Auth.Id + 
                     "\", \"query\":\"" + ClienteNome.Text +
                     "\", \"bid\":\"" + Globals.Auth.Bid +
                     "\", \"code\":\"" + Globals.Auth.Cargo+"\"}";
                 isLoading = true;
-                StringContent content = new StringContent(add, Encoding.UTF8, "application/json");
-                List<ClienteItem> VarrayList;
+                StringContent content = new StringContent(json, Encoding.UTF8, "application/json");
+                List<ClienteItem> clientes;
                 try
                 {
                     var response = await (await client.PostAsync(Globals.UrlService+"/CalsaVioCliente/List/"+page.ToString()+"/"+interval.ToString()+"/0/0", content)).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
-                    VarrayList = JsonConvert.DeserializeObject<List<ClienteItem>>(response) ?? new List<ClienteItem>();
+                    clientes = JsonConvert.DeserializeObject<List<ClienteItem>>(response) ?? new List<ClienteItem>();
                 }
                 catch (Exception)
                 {
@@ -62,7 +62,7 @@ namespace CalsaVio.app.Views
                 if (page == 0)
                 {
                     try { trends.Clear(); } catch (Exception) { }
-                    var objects = new ObservableCollection<ClienteItem>(VarrayList);
+                    var objects = new ObservableCollection<ClienteItem>(clientes);
                     if (objects.Count > 0)
                     {
                         foreach (var item in objects)
@@ -73,7 +73,7 @@ namespace CalsaVio.app.Views
                 }
                 else
                 {
-                    var objects = new ObservableCollection<ClienteItem>(VarrayList);
+                    var objects = new ObservableCollection<ClienteItem>(clientes);
                     if (objects.Count > 0)
                     {
                         foreach (var item in objects)

@@ -45,12 +45,12 @@ namespace CalsaVio.app.Views
 
                 isLoading = true;
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
-                List<EquipamentoItem> trendsx;
+                List<EquipamentoItem> equipamentos;
                 try
                 {
                     var response = await client.PostAsync(Globals.UrlService + "/CalsaVioEquipamento/List/" + page.ToString() + "/" + interval.ToString() + "/0/0", content);
                     String result = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
-                    trendsx = JsonConvert.DeserializeObject<List<EquipamentoItem>>(result);
+                    equipamentos = JsonConvert.DeserializeObject<List<EquipamentoItem>>(result);
                 }
                 catch (Exception)
                 {
@@ -69,23 +69,23 @@ namespace CalsaVio.app.Views
                     {
 
                     }
-                    ObservableCollection<EquipamentoItem> trendxs = new ObservableCollection<EquipamentoItem>(trendsx);
-                    if (trendxs.Count > 0)
+                    ObservableCollection<EquipamentoItem> items = new ObservableCollection<EquipamentoItem>(equipamentos);
+                    if (items.Count > 0)
                     {
-                        foreach (var trend in trendxs)
+                        foreach (var item in items)
                         {
-                            trends.Add(trend);
+                            trends.Add(item);
                         }
                     }
                 }
                 else
                 {
-                    ObservableCollection<EquipamentoItem> trendxs = new ObservableCollection<EquipamentoItem>(trendsx);
-                    if (trendxs.Count > 0)
+                    ObservableCollection<EquipamentoItem> items = new ObservableCollection<EquipamentoItem>(equipamentos);
+                    if (items.Count > 0)
                     {
-                        foreach (var trend in trendxs)
+                        foreach (var item in items)
                         {
-                            trends.Add(trend);
+                            trends.Add(item);
                         }
                     }
                 }
@@ -123,11 +123,11 @@ namespace CalsaVio.app.Views
         private async void ListView_ItemSelected(
           object sender, SelectedItemChangedEventArgs e)
         {
-            var equipamentos = e.SelectedItem as EquipamentoItem;
-            if (equipamentos == null)
+            var equipamento = e.SelectedItem as EquipamentoItem;
+            if (equipamento == null)
                 return;
-            var perfilpageequipamentos = new ManutencaoList(equipamentos);
-            await Navigation.PushAsync(perfilpageequipamentos);
+            var manutencaoListPage = new ManutencaoList(equipamento);
+            await Navigation.PushAsync(manutencaoListPage);
             ((ListView)sender).SelectedItem = null;
         }
         public async void CloseChild()

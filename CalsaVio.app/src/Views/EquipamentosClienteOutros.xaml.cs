@@ -36,10 +36,10 @@ namespace CalsaVio.app.Views {
                 this.isLoading = true;
                 StringContent content = new StringContent(json, Encoding.UTF8, "application/json");
 
-                List<EquipamentoItem> objTrendList;
+                List<EquipamentoItem> equipamentos;
                 try {
                     var response = await client.PostAsync(Globals.UrlService + "/CalsaVioEquipamento/ListOutros/" + page.ToString() + "/" + (interval).ToString() + "/0/0", content);
-                    objTrendList = JsonConvert.DeserializeObject<List<EquipamentoItem>>(await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync());
+                    equipamentos = JsonConvert.DeserializeObject<List<EquipamentoItem>>(await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync());
                 } catch (Exception) {
                     isLoading = false;
                     Globals.Unload();
@@ -51,14 +51,14 @@ namespace CalsaVio.app.Views {
                         trends.Clear();
                     } catch (Exception) {
                     }
-                    ObservableCollection<EquipamentoItem> objList = new ObservableCollection<EquipamentoItem>(objTrendList);
+                    ObservableCollection<EquipamentoItem> objList = new ObservableCollection<EquipamentoItem>(equipamentos);
                     if (objList.Count > 0) {
                         foreach (EquipamentoItem item in objList) {
                             trends.Add(item);
                         }
                     }
                 } else {
-                    ObservableCollection<EquipamentoItem> objList = new ObservableCollection<EquipamentoItem>(objTrendList);
+                    ObservableCollection<EquipamentoItem> objList = new ObservableCollection<EquipamentoItem>(equipamentos);
                     if (objList.Count > 0) {
                         foreach (EquipamentoItem item in objList) {
                             trends.Add(item);
@@ -94,8 +94,8 @@ namespace CalsaVio.app.Views {
             var item = e.SelectedItem as EquipamentoItem;
             if (item == null)
                 return;
-            var popup = new ManutencaoList(item);
-            await Navigation.PushAsync(popup);
+            var manutencaoListPage = new ManutencaoList(item);
+            await Navigation.PushAsync(manutencaoListPage);
             ((ListView)sender).SelectedItem = null;
         }
 

@@ -135,9 +135,9 @@ namespace CalsaVio.app.Views
 
             if (item == null) return;
 
-			var page = new ManutencaoOutro(item, cliente_id, "");
+			var manutencaoPage = new ManutencaoOutro(item, cliente_id, "");
 
-			await Navigation.PushAsync(page);
+			await Navigation.PushAsync(manutencaoPage);
 
             ((ListView)sender).SelectedItem = null;
 		}

@@ -42,11 +42,11 @@ namespace CalsaVio.app.Views
             using (var client = new HttpClient())
             {
                 Globals.Load();
-                StringContent Content = new StringContent("{\"uid\":\"" + Globals.Auth.Id + "\", \"tag\":\"" + this.tag + "\", \"bid\":\"" + Globals.Auth.Bid + "\", \"code\":\"" + Globals.Auth.Cargo + "\"}", Encoding.UTF8, "application/json");
+                StringContent content = new StringContent("{\"uid\":\"" + Globals.Auth.Id + "\", \"tag\":\"" + this.tag + "\", \"bid\":\"" + Globals.Auth.Bid + "\", \"code\":\"" + Globals.Auth.Cargo + "\"}", Encoding.UTF8, "application/json");
                 string json;
                 try
                 {
-                    var response = await client.PostAsync(Globals.UrlService + "CalsaVioEstoqueV2/" + (isProduto ? "ProdutoByTag" : "InsumoByTag") + "/0/0/0/0", Content);
+                    var response = await client.PostAsync(Globals.UrlService + "CalsaVioEstoqueV2/" + (isProduto ? "ProdutoByTag" : "InsumoByTag") + "/0/0/0/0", content);
                     json = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
                 }
                 catch (Exception)

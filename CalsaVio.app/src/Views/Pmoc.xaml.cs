@@ -69,8 +69,8 @@ namespace CalsaVio.app.Views
 
                     var response = await client.PostAsync(Globals.UrlService + "/CalsaVioPmoc/Fields/0/0/0/0", content);
 
-                    var t = await response.Content.ReadAsStringAsync();
-                    System.Collections.Generic.List<PEquipo> PEquipos = JsonConvert.DeserializeObject<System.Collections.Generic.List<PEquipo>>(t);
+                    var responseString = await response.Content.ReadAsStringAsync();
+                    System.Collections.Generic.List<PEquipo> PEquipos = JsonConvert.DeserializeObject<System.Collections.Generic.List<PEquipo>>(responseString);
 
                     if (page == 0)
                     {
@@ -80,24 +80,24 @@ namespace CalsaVio.app.Views
                         }
                         catch (Exception ex) { }
 
-                        var pets = new System.Collections.ObjectModel.ObservableCollection<PEquipo>(PEquipos);
-                        if (pets.Count > 0)
+                        var items = new System.Collections.ObjectModel.ObservableCollection<PEquipo>(PEquipos);
+                        if (items.Count > 0)
                         {
-                            foreach (var fr in pets)
+                            foreach (var item in items)
                             {
-                                trends.Add(fr);
+                                trends.Add(item);
                             }
                         }
                     }
                     else
                     {
-                        var pets = new System.Collections.ObjectModel.ObservableCollection<PEquipo>(PEquipos);
+                        var items = new System.Collections.ObjectModel.ObservableCollection<PEquipo>(PEquipos);
 
-                        if (pets.Count > 0)
+                        if (items.Count > 0)
                         {
-                            foreach (var fr in pets)
+                            foreach (var item in items)
                             {
-                                trends.Add(fr);
+                                trends.Add(item);
                             }
                         }
                     }
@@ -120,13 +120,13 @@ namespace CalsaVio.app.Views
         private async void ListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
 
-            var ped = e.SelectedItem as CalsaVio.app.Models.PEquipo;
-            if (ped == null)
+            var equipo = e.SelectedItem as CalsaVio.app.Models.PEquipo;
+            if (equipo == null)
                 return;
 
             string sdata = _pi.data.Split('/')[2] + '-' + _pi.data.Split('/')[1] + '-' + _pi.data.Split('/')[0];
 
-            var pushpage = new PmocEquipo(ped, sdata);
+            var pushpage = new PmocEquipo(equipo, sdata);
             pushpage.OnClose += AutoClose;
             await Navigation.PushAsync(pushpage);
 

@@ -19,7 +19,7 @@ namespace CalsaVio.app.Views
         private string _date = "";
 
         private List<PmocGroup> _list = new List<PmocGroup>();
-        public bool Saveble = true;
+        public bool Savable = true;
 
         public EventHandler OnClose;
 
@@ -57,27 +57,27 @@ namespace CalsaVio.app.Views
 
         private void Validate()
         {
-            Saveble = true;
-            int s = 0;
-            int w = 0;
+            Savable = true;
+            int total = 0;
+            int checkedCount = 0;
             foreach (var pf in _pe.fields)
             {
-                s += pf.list.Count;
+                total += pf.list.Count;
                 foreach (var pf0 in pf.list)
                 {
                     if (pf0.value == "1")
                     {
-                        w++;
+                        checkedCount++;
                     }
                 }
             }
 
-            if (s != w)
+            if (total != checkedCount)
             {
-                Saveble = false;
+                Savable = false;
             }
 
-            Btn_Save.IsEnabled = Saveble;
+            Btn_Save.IsEnabled = Savable;
         }
 
 
@@ -98,10 +98,10 @@ namespace CalsaVio.app.Views
                                                         "\"code\":\"" + Globals.Auth.Cargo + "\", " +
                                                         "\"date\":\"" + _date + "\"}",
                                                         Encoding.UTF8, "application/json");
-                    var re = await client.PostAsync(Globals.UrlService + "/CalsaVioPmoc/SaveFields/0/0/0/0", requestBody);
-                    re.EnsureSuccessStatusCode();
+                    var response = await client.PostAsync(Globals.UrlService + "/CalsaVioPmoc/SaveFields/0/0/0/0", requestBody);
+                    response.EnsureSuccessStatusCode();
 
-                    var resp_str = await re.Content.ReadAsStringAsync();
+                    await response.Content.ReadAsStringAsync();
                     Globals.Unload();
                 }
                 catch (Exception ex)

@@ -57,8 +57,8 @@ namespace CalsaVio.app.Views
                 {
                     var response = await client.PostAsync(Globals.UrlService + "/CalsaVioPmoc/List/" + page.ToString()
                                         + "/" + interval.ToString() + "/0/0", content);
-                    var obj = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
-                    items = Newtonsoft.Json.JsonConvert.DeserializeObject<List<PmocItem>>(obj);
+                    var responseString = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                    items = Newtonsoft.Json.JsonConvert.DeserializeObject<List<PmocItem>>(responseString);
                 }
                 catch (Exception)
                 {
@@ -118,10 +118,10 @@ namespace CalsaVio.app.Views
         }
         private async void ListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            var Pmoc = e.SelectedItem as PmocItem;
-            if (Pmoc == null)
+            var pmoc = e.SelectedItem as PmocItem;
+            if (pmoc == null)
                 return;
-            await Navigation.PushAsync(new Pmoc(Pmoc));
+            await Navigation.PushAsync(new Pmoc(pmoc));
             //// manually deselect item.
             ((ListView)sender).SelectedItem = null;
         }

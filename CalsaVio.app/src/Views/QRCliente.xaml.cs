@@ -67,8 +67,8 @@ namespace CalsaVio.app.Views
                 try
                 {
                     var response = await client.PostAsync(Globals.UrlService + "CalsaVioCliente/GetClienteI/0/0/0/0", content);
-                    string query = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
-                    clienteObj = Newtonsoft.Json.JsonConvert.DeserializeObject<ClienteFull>(query) ?? new ClienteFull();
+                    string responseString = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                    clienteObj = Newtonsoft.Json.JsonConvert.DeserializeObject<ClienteFull>(responseString) ?? new ClienteFull();
                 }
                 catch (Exception)
                 {
@@ -130,10 +130,10 @@ namespace CalsaVio.app.Views
                 {
                     var response = await client.PostAsync(Globals.UrlService + "/CalsaVioEquipamento/GetByTag/0/0/0/0",
                         content);
-                    var query = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                    var responseString = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
 
                     list = new ObservableCollection<EquipamentoItem>(
-                        Newtonsoft.Json.JsonConvert.DeserializeObject<List<EquipamentoItem>>(query));
+                        Newtonsoft.Json.JsonConvert.DeserializeObject<List<EquipamentoItem>>(responseString));
                 }
                 catch (Exception)
                 {
@@ -170,10 +170,10 @@ namespace CalsaVio.app.Views
                 {
                     var response = await client.PostAsync(Globals.UrlService + "CalsaVioManutencao/GetByTag/0/0/0/0",
                         content);
-                    var query = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                    var responseString = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
 
                     list = new ObservableCollection<ManutencaoItem>(
-                        Newtonsoft.Json.JsonConvert.DeserializeObject<List<ManutencaoItem>>(query));
+                        Newtonsoft.Json.JsonConvert.DeserializeObject<List<ManutencaoItem>>(responseString));
                 }
                 catch (Exception)
                 {
