@@ -18,7 +18,7 @@ namespace CalsaVio.app.Views
         public FormField[] cad_equipamento_fields;
         public int cliente_id;
 
-        private ISpeechToText _speechRecongnitionInstance;
+        private ISpeechToText _speechRecognitionInstance;
         public CadEquipamento(int cliente_id)
         {
             InitializeComponent();
@@ -103,7 +103,7 @@ namespace CalsaVio.app.Views
 
             try
             {
-                _speechRecongnitionInstance = DependencyService.Get<ISpeechToText>();
+                _speechRecognitionInstance = DependencyService.Get<ISpeechToText>();
             }
             catch (Exception ex)
             {
@@ -111,13 +111,13 @@ namespace CalsaVio.app.Views
             }
 
             MessagingCenter.Subscribe<ISpeechToText, string>(this, "STT", (sender, args) => {
-                SpeechToTextFinalResultRecieved(args);
+                SpeechToTextFinalResultReceived(args);
             });
             MessagingCenter.Subscribe<ISpeechToText>(this, "Final", (sender) => {
             });
             MessagingCenter.Subscribe<IMessageSender, string>(this, "STT", (sender, args) =>
             {
-                SpeechToTextFinalResultRecieved(args);
+                SpeechToTextFinalResultReceived(args);
             });
 
         }
@@ -126,13 +126,13 @@ namespace CalsaVio.app.Views
         {
             var confirm = await DisplayAlert("Confirmar", "Deseja Salvar esse Equipamento?", "Sim", "Não");
             if (!confirm) return;
-            string job = "";
-            JObject job_json = cad_equipamento_form.Json();
-            job_json.Add("cid", cliente_id);
-            job_json.Add("code", Globals.Auth.Cargo);
-            job_json.Add("bid", Globals.Auth.Bid);
-            job = JsonConvert.SerializeObject(job_json);
-            if (string.IsNullOrEmpty(job_json["modelo"].ToString()))
+            string json = "";
+            JObject equipamento_json = cad_equipamento_form.Json();
+            equipamento_json.Add("cid", cliente_id);
+            equipamento_json.Add("code", Globals.Auth.Cargo);
+            equipamento_json.Add("bid", Globals.Auth.Bid);
+            json = JsonConvert.SerializeObject(equipamento_json);
+            if (string.IsNullOrEmpty(equipamento_json["modelo"].ToString()))
             {
                 await DisplayAlert("Erro", "Preencha Todos os Campos!", "Fechar");
                 return;
@@ -142,7 +142,7 @@ namespace CalsaVio.app.Views
                 try
                 {
                     Globals.Load();
-                    var stringContent = new StringContent(job, Encoding.UTF8, "application/json");
+                    var stringContent = new StringContent(json, Encoding.UTF8, "application/json");
                     HttpResponseMessage response = await client.PostAsync(Globals.UrlService + "CalsaVioCadEquipamento", stringContent);
                     if (JsonConvert.DeserializeObject<string>(await response.Content.ReadAsStringAsync()).ToString() != "error")
                     {
@@ -163,7 +163,7 @@ namespace CalsaVio.app.Views
                 }
             }
         }
-        void SpeechToTextFinalResultRecieved(string args)
+        void SpeechToTextFinalResultReceived(string args)
         {
             cad_equipamento_form.Update(args);
         }

@@ -16,8 +16,8 @@ namespace CalsaVio.app.Views {
     public partial class Instalacao : ContentPage {
         public int cliente_id;
         public string equipamento_id;
-        private ISpeechToText _speechRecongnitionInstance;
-        private ObservableCollection<Equipamento> _dd;
+        private ISpeechToText _speechRecognitionInstance;
+        private ObservableCollection<Equipamento> _equipamentos;
         public FormField[] instalacao_fields = {
                                                  new FormField { field_name="data", name="Data", type="datepicker"},
                                                  new FormField { field_name="user_id", name="Instalador", type="dropdown", Source=Globals.UrlService+"CalsaVioInstalacao/Executantes/0/0/0/0", SourcePost="{\"bid\":"+Globals.Auth.Bid+", \"code\":\""+Globals.Auth.Cargo+"\"}"},
@@ -76,20 +76,20 @@ namespace CalsaVio.app.Views {
             instalacao_form.CreateForm(instalacao_grid, instalacao_fields);
 
             try {
-                _speechRecongnitionInstance = DependencyService.Get<ISpeechToText>();
+                _speechRecognitionInstance = DependencyService.Get<ISpeechToText>();
             }
             catch (Exception e) {
             }
 
             MessagingCenter.Subscribe<ISpeechToText, string>(this, "STT", (sender, args) => {
-                SpeechToTextFinalResultRecieved(args);
+                SpeechToTextFinalResultReceived(args);
             });
 
             MessagingCenter.Subscribe<ISpeechToText>(this, "Final", (sender) => {
             });
 
             MessagingCenter.Subscribe<IMessageSender, string>(this, "STT", (sender, args) => {
-                SpeechToTextFinalResultRecieved(args);
+                SpeechToTextFinalResultReceived(args);
             });
 
         }
@@ -119,11 +119,11 @@ namespace CalsaVio.app.Views {
                     Globals.Load();
 
                     var content = new StringContent(json, Encoding.UTF8, "application/json");
-                    var body = await client.PostAsync(Globals.UrlService + "CalsaVioInstalacao", content);
-                    var responseString = await body.Content.ReadAsStringAsync();
-                    var responselogin = JsonConvert.DeserializeObject<string>(responseString);
+                    var response = await client.PostAsync(Globals.UrlService + "CalsaVioInstalacao", content);
+                    var responseString = await response.Content.ReadAsStringAsync();
+                    var retorno = JsonConvert.DeserializeObject<string>(responseString);
 
-                    if (responselogin.ToString() != "error") {
+                    if (retorno.ToString() != "error") {
                         await DisplayAlert("Sucesso", "Instalação Salva!", "Fechar");
                         await Navigation.PopAsync();
                         Globals.Unload();
@@ -138,7 +138,7 @@ namespace CalsaVio.app.Views {
             }
         }
 
-        void SpeechToTextFinalResultRecieved(String args) {
+        void SpeechToTextFinalResultReceived(String args) {
             instalacao_form.Update(args);
         }
 
@@ -160,9 +160,9 @@ namespace CalsaVio.app.Views {
         }
         public void OnEquipamentoChanged(object sender, EventArgs e) {
 
-            Picker dd = (Picker)sender;
+            Picker picker = (Picker)sender;
             try {
-                Equipamento equipamento = _dd.Where(v => v.id == ((DropdownString)dd.SelectedItem).id).First();
+                Equipamento equipamento = _equipamentos.Where(v => v.id == ((DropdownString)picker.SelectedItem).id).First();
 
                 string modelo = equipamento.modelo;
                 string marca = equipamento.marca;
@@ -188,20 +188,20 @@ namespace CalsaVio.app.Views {
 
                 var content = new StringContent("{\"cid\":\"" + cliente_id.ToString() + "\", \"tag\":\"" + TagName.Text + "\", \"bid\":\"" + Globals.Auth.Bid + "\", \"code\":\"" + Globals.Auth.Cargo + "\"}", Encoding.UTF8, "application/json");
                 try {
-                    var body = await client.PostAsync(Globals.UrlService + "/CalsaVioEquipamento/GetByTag/0/0/0/0", content);
-                    var responseString = await body.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                    var response = await client.PostAsync(Globals.UrlService + "/CalsaVioEquipamento/GetByTag/0/0/0/0", content);
+                    var responseString = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
 
                     var lista = JsonConvert.DeserializeObject<List<Equipamento>>(responseString);
 
-                    _dd = new ObservableCollection<Equipamento>(lista);
+                    _equipamentos = new ObservableCollection<Equipamento>(lista);
 
                     List<DropdownString> valuestemp = new List<DropdownString>();
 
-                    if (_dd.Count > 0) {
-                        foreach (Equipamento dd in _dd) {
+                    if (_equipamentos.Count > 0) {
+                        foreach (Equipamento equipamento in _equipamentos) {
                             DropdownString d = new DropdownString() {
-                                id = dd.id,
-                                name = dd.tag + " " + dd.modelo,
+                                id = equipamento.id,
+                                name = equipamento.tag + " " + equipamento.modelo,
                             };
 
                             valuestemp.Add(d);

@@ -84,7 +84,7 @@ namespace CalsaVio.app.Views
         public Forms dano_form = new Forms();
         public Pecas pecas = new Pecas();
         public List<string> fotos = new List<string>();
-        private ISpeechToText _speechRecongnitionInstance;
+        private ISpeechToText _speechRecognitionInstance;
 
         public Manutencao(EquipamentoItem equipamento, int cliente_id)
         {
@@ -129,14 +129,14 @@ namespace CalsaVio.app.Views
             #region Inicializar Speech to Text
             try
             {
-                _speechRecongnitionInstance = DependencyService.Get<ISpeechToText>();
+                _speechRecognitionInstance = DependencyService.Get<ISpeechToText>();
             }catch(Exception e)
             {
 
             }
             MessagingCenter.Subscribe<ISpeechToText, string>(this, "STT", (sender, args) =>
             {  
-                SpeechToTextFinalResultRecieved(args);
+                SpeechToTextFinalResultReceived(args);
             });
 
             MessagingCenter.Subscribe<ISpeechToText>(this, "Final", (sender) =>
@@ -144,14 +144,14 @@ namespace CalsaVio.app.Views
             });
             MessagingCenter.Subscribe<IMessageSender, string>(this, "STT", (sender, args) =>
             {  
-                SpeechToTextFinalResultRecieved(args);
+                SpeechToTextFinalResultReceived(args);
             });
             #endregion
 
             corretiva_form.CheckChange += ChkAction;
         }
 
-        void SpeechToTextFinalResultRecieved(string args)
+        void SpeechToTextFinalResultReceived(string args)
         {
             if (CurrentPage.Title == "Lavagem")
             {
@@ -176,7 +176,7 @@ namespace CalsaVio.app.Views
             {
                 return; //cancela
             }
-            string f = ""; 
+            string jsonString = ""; 
             if (CurrentPage.Title == "Preventiv")
             {
                 JObject json = this.preventiva_form.Json();
@@ -187,7 +187,7 @@ namespace CalsaVio.app.Views
                 json.Add("eid", this.equipamento.id);
                 json.Add("tipo", 0);
                 json.Add("photos", String.Join(",", Globals.Fotos));
-                f = JsonConvert.SerializeObject(json);
+                jsonString = JsonConvert.SerializeObject(json);
             }
             else if (CurrentPage.Title == "Corretiva")
             {
@@ -214,7 +214,7 @@ namespace CalsaVio.app.Views
                 }
                 catch(Exception error) { }
 
-                f = JsonConvert.SerializeObject(json);
+                jsonString = JsonConvert.SerializeObject(json);
             }else if(CurrentPage.Title == "Lavagem")
             {
                 JObject json = this.lavagem_form.Json();
@@ -223,7 +223,7 @@ namespace CalsaVio.app.Views
                 json.Add("code", Globals.Auth.Cargo);
                 json.Add("bid", Globals.Auth.Bid);
                 json.Add("eid", this.equipamento.id);
-                f = JsonConvert.SerializeObject(json);
+                jsonString = JsonConvert.SerializeObject(json);
             }else if (CurrentPage.Title == "Danos")
             {
                 JObject json = this.dano_form.Json();
@@ -232,7 +232,7 @@ namespace CalsaVio.app.Views
                 json.Add("code", Globals.Auth.Cargo);
                 json.Add("bid", Globals.Auth.Bid);
                 json.Add("eid", this.equipamento.id);
-                f = JsonConvert.SerializeObject(json);
+                jsonString = JsonConvert.SerializeObject(json);
             }
 
             using (HttpClient client = new HttpClient())
@@ -242,7 +242,7 @@ namespace CalsaVio.app.Views
                     try
                     {
                         Globals.Load();
-                        var content = new StringContent(f, Encoding.UTF8, "application/json");
+                        var content = new StringContent(jsonString, Encoding.UTF8, "application/json");
 
                         String serializedresult = await (await client.PostAsync(Globals.UrlService + "/CalsaVioManutencao/SaveLavagem/0/0/0/0", content)).Content.ReadAsStringAsync();
                         var result = JsonConvert.DeserializeObject<String>(serializedresult);
@@ -272,7 +272,7 @@ namespace CalsaVio.app.Views
                     try
                     {
                         Globals.Load();
-                        var content = new StringContent(f, Encoding.UTF8, "application/json");
+                        var content = new StringContent(jsonString, Encoding.UTF8, "application/json");
 
                         String serializedresult = await (await client.PostAsync(Globals.UrlService + "/CalsaVioManutencao/SaveDano/0/0/0/0", content)).Content.ReadAsStringAsync();
                         var result = JsonConvert.DeserializeObject<String>(serializedresult);
@@ -301,7 +301,7 @@ namespace CalsaVio.app.Views
                     try
                     {
                         Globals.Load();
-                        var content = new StringContent(f, Encoding.UTF8, "application/json");
+                        var content = new StringContent(jsonString, Encoding.UTF8, "application/json");
 
                         String serializedresult = await (await client.PostAsync(Globals.UrlService + "/CalsaVioManutencao", content)).Content.ReadAsStringAsync();
                         var result = JsonConvert.DeserializeObject<String>(serializedresult);

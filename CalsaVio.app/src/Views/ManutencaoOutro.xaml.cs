@@ -19,7 +19,7 @@ namespace CalsaVio.app.Views
 	{
 		public EquipamentoItem equipamento;
 		public int cliente_id;
-		private ISpeechToText _speechRecongnitionInstance;
+		private ISpeechToText _speechRecognitionInstance;
 		
 		public FormField[] _fields = {
 			new FormField { field_name = "tipo", name = "Tipo de manutenção", type = "dropdown", Source = Globals.Url + "json/manutencao_tipo.json", SourcePost = "" },
@@ -78,7 +78,7 @@ namespace CalsaVio.app.Views
 
 			try
 			{
-				_speechRecongnitionInstance = DependencyService.Get<ISpeechToText>();
+				_speechRecognitionInstance = DependencyService.Get<ISpeechToText>();
 			}
 			catch (Exception ex)
 			{
@@ -86,14 +86,14 @@ namespace CalsaVio.app.Views
 			}
 
 			MessagingCenter.Subscribe<ISpeechToText, string>(this, "STT", (sender, args) => {
-				SpeechToTextFinalResultRecieved(args);
+				SpeechToTextFinalResultReceived(args);
 			});
 			//Listening event Subscribtion for IOS iS Empty and We are Directly handling the final result in the ISpeechToText Interface DependencyService IOS Implementation
 			MessagingCenter.Subscribe<ISpeechToText>(this, "Final", (sender) => {
 			});
 			//Subscribing For the Result End MEssage
 			MessagingCenter.Subscribe<IMessageSender, string>(this, "STT", (sender, args) => {
-				SpeechToTextFinalResultRecieved(args);
+				SpeechToTextFinalResultReceived(args);
 			});
 
 			_form.CheckChange += ChkAction;
@@ -163,7 +163,7 @@ namespace CalsaVio.app.Views
 			}
 		}
 
-		private void SpeechToTextFinalResultRecieved(string args)
+		private void SpeechToTextFinalResultReceived(string args)
 		{
 			_form.Update(args);
 		}
@@ -207,16 +207,16 @@ namespace CalsaVio.app.Views
 			System.Console.WriteLine("Salvar_Clicked ----------------------------------------------");
 			String json = "";
 
-			JObject result = _form.Json();
-			if (!string.IsNullOrEmpty(manutencao_id)) result.Add("manutencao_id", manutencao_id);
-			result.Add("cid", cliente_id);
-			result.Add("code", Globals.Auth.Cargo);
-			result.Add("bid", Globals.Auth.Bid);
-			result.Add("eid", equipamento.id);
-			result.Add("photos", String.Join(",", Globals.Fotos));
-			result.Add("assinatura", Globals.Signature);
+			JObject dados = _form.Json();
+			if (!string.IsNullOrEmpty(manutencao_id)) dados.Add("manutencao_id", manutencao_id);
+			dados.Add("cid", cliente_id);
+			dados.Add("code", Globals.Auth.Cargo);
+			dados.Add("bid", Globals.Auth.Bid);
+			dados.Add("eid", equipamento.id);
+			dados.Add("photos", String.Join(",", Globals.Fotos));
+			dados.Add("assinatura", Globals.Signature);
 
-			json = JsonConvert.SerializeObject(result);
+			json = JsonConvert.SerializeObject(dados);
 
 			System.Console.WriteLine(json);
 
@@ -231,8 +231,8 @@ namespace CalsaVio.app.Views
 
 					var response = await client.PostAsync(Globals.UrlService + "/CalsaVioManutencao/SaveOutro/0/0/0/0", content);
 
-					String token = await response.Content.ReadAsStringAsync();
-					var value = JsonConvert.DeserializeObject<String>(token);
+					String responseString = await response.Content.ReadAsStringAsync();
+					var value = JsonConvert.DeserializeObject<String>(responseString);
 					if (value.ToString() != "error")
 					{
 						await DisplayAlert("Sucesso", "Manutenção Salva!", "Fechar");

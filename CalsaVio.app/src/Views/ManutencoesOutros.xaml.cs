@@ -30,7 +30,7 @@ namespace CalsaVio.app.Views
             BindingContext = this;
             LoadManutencoes();        
             Title = "Manutencoes: " + equipamento.tag;
-            this.ManutencoesListView.ItemSelected += new EventHandler<SelectedItemChangedEventArgs>(ListView_ItemSelected);
+            this.ManutencoesListView.ItemSelected += ListView_ItemSelected;
         }
 
         public async void LoadManutencoes()
@@ -42,11 +42,11 @@ namespace CalsaVio.app.Views
                 string str = "{\"uid\":\"" + Globals.Auth.Id + "\",  \"eid\":\"" + equipamento.id + "\", \"query\":\"\", \"bid\":\"" + Globals.Auth.Bid + "\", \"code\":\"" + Globals.Auth.Cargo + "\"}";
                 isLoading = true;
                 var content = new System.Net.Http.StringContent(str, System.Text.Encoding.UTF8, "application/json");
-                System.Collections.Generic.List<Models.ManutencaoItem> ret;
+                System.Collections.Generic.List<Models.ManutencaoItem> manutencoes;
                 try
                 {
                     var response = await client.PostAsync(Globals.UrlService + "/CalsaVioManutencao/ListOutros/" + page.ToString() + "/" + interval.ToString() + "/0/0", content);
-                    ret = JsonConvert.DeserializeObject<System.Collections.Generic.List<Models.ManutencaoItem>>(await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync()) ?? new System.Collections.Generic.List<Models.ManutencaoItem>();
+                    manutencoes = JsonConvert.DeserializeObject<System.Collections.Generic.List<Models.ManutencaoItem>>(await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync()) ?? new System.Collections.Generic.List<Models.ManutencaoItem>();
                 }
                 catch (Exception)
                 {
@@ -66,23 +66,23 @@ namespace CalsaVio.app.Views
                     {
                         
                     }
-                    var mov = new ObservableCollection<Models.ManutencaoItem>(ret);
-                    if (mov.Count > 0)
+                    var items = new ObservableCollection<Models.ManutencaoItem>(manutencoes);
+                    if (items.Count > 0)
                     {
-                        foreach (var t in mov)
+                        foreach (var item in items)
                         {
-                            trends.Add(t);
+                            trends.Add(item);
                         }
                     }
                 }
                 else
                 {
-                    var mov = new ObservableCollection<Models.ManutencaoItem>(ret);
-                    if (mov.Count > 0)
+                    var items = new ObservableCollection<Models.ManutencaoItem>(manutencoes);
+                    if (items.Count > 0)
                     {
-                        foreach (var t in mov)
+                        foreach (var item in items)
                         {
-                            trends.Add(t);
+                            trends.Add(item);
                         }
                     }
                 }

@@ -29,8 +29,8 @@ namespace CalsaVio.app.Views
         }
         private async void SelectImagesButton_Clicked(object sender, EventArgs e)
         {
-            var permissionStorageWrite = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Storage);
-            var permissionMediaWrite = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Photos);
+            await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Storage);
+            await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Photos);
 
             if (Xamarin.Forms.Device.RuntimePlatform == "Android")
             {
@@ -84,7 +84,6 @@ namespace CalsaVio.app.Views
                     HttpClient client = new HttpClient();
                     MultipartFormDataContent formData = new MultipartFormDataContent();
                     ByteArrayContent bcontent = new ByteArrayContent(bytes);
-                    var path = System.IO.Path.GetExtension(imagePath);
                     string nomeArq = Guid.NewGuid().ToString() + ".jpg";
                     formData.Add(bcontent, "File", nomeArq);
                     var response = await client.PostAsync(uri, formData);
@@ -92,7 +91,7 @@ namespace CalsaVio.app.Views
                     string result = response.Content.ReadAsStringAsync().Result;
                     count++;
                 }
-                await DisplayAlert("Sucesso", (count > 1) ? $"Imagens enviadas!" : "Imagem enviada!", "OK");
+                await DisplayAlert("Sucesso", (count > 1) ? "Imagens enviadas!" : "Imagem enviada!", "OK");
                 if (Xamarin.Forms.Device.RuntimePlatform == "Android") Globals.Unload();
                 else Globals.Unload();
                 if (Xamarin.Forms.Device.RuntimePlatform == "Android")
@@ -101,27 +100,24 @@ namespace CalsaVio.app.Views
                 }
                 else await Navigation.PopModalAsync();
             }
-            catch (Exception x)
+            catch (Exception ex)
             {
                 if (Xamarin.Forms.Device.RuntimePlatform == "Android") Globals.Unload();
                 else Globals.Unload();
-                await DisplayAlert("Erro", x.Message, "Fechar");
+                await DisplayAlert("Erro", ex.Message, "Fechar");
             }
         }
         private List<string> CompressAllImages(List<string> totalImages)
         {
-            var count = 1;
-            var total = totalImages.Count;
 
-            var CompressedImages = new List<string>();
+            var compressedImages = new List<string>();
 
             foreach (var img in totalImages)
             {
-                CompressedImages.Add(DependencyService.Get<ICompressImages>().CompressImage(img));
-                count++;
+                compressedImages.Add(DependencyService.Get<ICompressImages>().CompressImage(img));
             }
 
-            return CompressedImages;
+            return compressedImages;
         }
 
         async System.Threading.Tasks.Task<bool> AskForPermissions()

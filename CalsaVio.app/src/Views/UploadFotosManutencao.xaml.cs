@@ -62,25 +62,24 @@ namespace CalsaVio.app.Views
                 }
                 Globals.Load();
                 int countAllFotos = 0;
-                foreach (var i in imagesList)
+                foreach (var imagePath in imagesList)
                 {
-                    while (System.IO.File.ReadAllBytes(i).Length == 0)
+                    while (System.IO.File.ReadAllBytes(imagePath).Length == 0)
                     {
                         System.Threading.Thread.Sleep(1);
                     }
-                    var bytearrayFromMediaFile = System.IO.File.ReadAllBytes(i);
+                    var bytearrayFromMediaFile = System.IO.File.ReadAllBytes(imagePath);
                     HttpClient client = new HttpClient();
                     // Create the HttpContent for the form to be posted.
-                    var hc = new MultipartFormDataContent();
-                    HttpContent hcAddressAsJson = new ByteArrayContent(bytearrayFromMediaFile);
+                    var form = new MultipartFormDataContent();
+                    HttpContent content = new ByteArrayContent(bytearrayFromMediaFile);
 
-                    var fileExt = System.IO.Path.GetExtension(i);
                     var filename = System.Guid.NewGuid().ToString() + ".jpg";
-                    hc.Add(content: hcAddressAsJson, name: "File", fileName: filename);
+                    form.Add(content: content, name: "File", fileName: filename);
 
 
 
-                    var response = (await client.PostAsync(url, hc)).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                    var response = (await client.PostAsync(url, form)).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
                     var nomeArqApi = response.Result;
                     Globals.Fotos.Add(nomeArqApi);
 
@@ -109,13 +108,10 @@ namespace CalsaVio.app.Views
 
         private List<String> CompressAllImages(List<string> totalImages)
         {
-            var countImages = 1;
-            var maxImages = totalImages.Count;
             List<string> newList = new List<string>();
             foreach (var imageSource in totalImages)
             {
                 newList.Add(DependencyService.Get<ICompressImages>().CompressImage(imageSource));
-                countImages++;
             }
             return newList;
         }

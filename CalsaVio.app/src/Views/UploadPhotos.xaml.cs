@@ -29,8 +29,8 @@ namespace CalsaVio.app.Views
         private async void SelectImagesButton_Clicked(object sender, EventArgs e)
         {
 
-            var storagePermissions = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Storage);
-            var photosPermissions = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Photos);
+            await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Storage);
+            await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Photos);
             if (Device.RuntimePlatform == "Android")
             {
                 DependencyService.Get<IMediaService>().OpenGallery();
