@@ -81,8 +81,9 @@ public class ClienteManutencaoTests : PhoneTest
         Taps("Manutenção (Outros equipamentos)", "CV1003", "Histórico", "Corretiva");
         Assert.DoesNotContain("Erro no Servidor", Screen);
         foreach (var shown in new[] { "picker: Corretiva", "editor: Câmara não gela", "checkbox [x] Você encontrou o problema?",
-                                      "Detalhar o porque de não ter encontrado o problema", "entry: Motor do ventilador", "entry: SN778" })
+                                      "entry: Motor do ventilador", "entry: SN778" })
             Assert.Contains(shown, Screen);
+        Assert.DoesNotContain("Detalhar o porque de não ter encontrado o problema", Screen);   // the problem was found
 
         Do("back");
         Do("back");
@@ -227,10 +228,16 @@ public class ClienteManutencaoTests : PhoneTest
         Do("back");
         Refused("Manutenção (Outros equipamentos)");
         Do("back");
-        Taps("Instalação", "Buscar");                      // the form comes without its lists; the tag search finds nothing
+        Taps("Instalação", "Buscar");                      // the form comes without its lists; the tag search says it failed
         Type("search:", "CV1002");
+        Alert("Erro no Servidor", "Fechar");
         Assert.Contains("== Instalação ==", Screen);
         Assert.DoesNotContain("picker: CV", Screen);
+        Do("back");
+        Tap("Cadastrar Equipamento");                      // without its model list, saving asks for the fields
+        Tap("[save]");
+        Alert("Deseja Salvar", "Sim");
+        Alert("Preencha Todos os Campos!", "Fechar");
         Do("back"); Do("back");
         Refused("row: Padaria");
         Do("back");

@@ -31,7 +31,7 @@ namespace CalsaVio.app
             string docFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "calsavio");
             Directory.CreateDirectory(docFolder);
 
-            var _db = new SQLite.SQLiteConnection(Path.Combine(docFolder, "calsavio.db"));
+            using var _db = new SQLite.SQLiteConnection(Path.Combine(docFolder, "calsavio.db"));
 
             _db.CreateTable<DbLoginItem>();
             _db.CreateTable<DbUserItem>();
@@ -102,7 +102,7 @@ namespace CalsaVio.app
             string docFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "calsavio");
             Directory.CreateDirectory(docFolder);
 
-            var _db = new SQLite.SQLiteConnection(Path.Combine(docFolder, "calsavio.db"));
+            using var _db = new SQLite.SQLiteConnection(Path.Combine(docFolder, "calsavio.db"));
 
             DbLoginItem Register = new DbLoginItem();
             Register.Id = 1;
@@ -124,7 +124,7 @@ namespace CalsaVio.app
             string docFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "calsavio");
             Directory.CreateDirectory(docFolder);
 
-            var _db = new SQLite.SQLiteConnection(Path.Combine(docFolder, "calsavio.db"));
+            using var _db = new SQLite.SQLiteConnection(Path.Combine(docFolder, "calsavio.db"));
 
             List<DbLoginItem> thisLogin = _db.Query<DbLoginItem>("SELECT * FROM DbLogin WHERE id=?", 1);
 
@@ -141,7 +141,7 @@ namespace CalsaVio.app
             string docFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "calsavio");
             Directory.CreateDirectory(docFolder);
 
-            var _db = new SQLite.SQLiteConnection(Path.Combine(docFolder, "calsavio.db"));
+            using var _db = new SQLite.SQLiteConnection(Path.Combine(docFolder, "calsavio.db"));
 
             DbUserItem Register = new DbUserItem();
 

@@ -303,7 +303,7 @@ namespace CalsaVio.app.Core
                     CalsaVio.app.Models.Components.Picker el = (CalsaVio.app.Models.Components.Picker)_el;
                     try
                     {
-                        json.Add(el.field_name, ((DropdownString)el.SelectedItem).id);
+                        json.Add(el.field_name, ((DropdownString)el.SelectedItem)?.id);
                     }
                     catch (Exception exception) { }
                 } else if (type == typeof(RadioButton))

@@ -101,7 +101,7 @@ namespace CalsaVio.app.Views
             }
             catch (Exception)
             {
-
+                await DisplayAlert("Erro", "Não foi possível abrir o mapa", "Fechar");
             }
         }
         public async void Btn_Os(object sender, EventArgs e)
@@ -141,6 +141,8 @@ namespace CalsaVio.app.Views
             }
             catch(Exception ex)
             {
+                isLoading = false;
+                Globals.Unload();
                 await DisplayAlert("Erro", "esta Os não pode ser visualizada, pode ter sido finalizada", "Fechar");
             }
         }

@@ -34,7 +34,7 @@ namespace CalsaVio.app.Views
 
             SKCanvas canvas = surface.Canvas;
             canvas.Clear(SKColors.White);
-            SKPaint brush = new SKPaint
+            using SKPaint brush = new SKPaint
             {
                 IsAntialias = true,
                 Style = SKPaintStyle.Stroke,
@@ -51,6 +51,7 @@ namespace CalsaVio.app.Views
             {
                 canvas.DrawPath(path, brush);
             }
+            image?.Dispose();
             image = surface.Snapshot();
         }
 
@@ -118,8 +119,8 @@ namespace CalsaVio.app.Views
 
                 byte[] imageBytes = File.ReadAllBytes(Path.Combine(pictures, sname));
 
-                HttpClient httpClient = new HttpClient();
-                MultipartFormDataContent form = new MultipartFormDataContent();
+                using HttpClient httpClient = new HttpClient();
+                using MultipartFormDataContent form = new MultipartFormDataContent();
                 ByteArrayContent fileContent = new ByteArrayContent(imageBytes);
 
 
@@ -127,9 +128,9 @@ namespace CalsaVio.app.Views
                 form.Add(fileContent, "File", sname);
 
                 //pega o retorno do envio
-                var message = await httpClient.PostAsync(path, form);
+                using var message = await httpClient.PostAsync(path, form);
 
-                string resultado = message.Content.ReadAsStringAsync().Result;
+                string resultado = message.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
 
                 if (resultado == "error")
                 {

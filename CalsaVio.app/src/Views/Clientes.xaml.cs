@@ -41,8 +41,8 @@ namespace CalsaVio.app.Views
             {
                 Globals.Load();
                 var json = "{\"uid\":\"" + Globals.Auth.Id + 
-                    "\", \"query\":\"" + ClienteNome.Text +
-                    "\", \"bid\":\"" + Globals.Auth.Bid +
+                    "\", \"query\":" + JsonConvert.ToString(ClienteNome.Text ?? "") +
+                    ", \"bid\":\"" + Globals.Auth.Bid +
                     "\", \"code\":\"" + Globals.Auth.Cargo+"\"}";
                 isLoading = true;
                 StringContent content = new StringContent(json, Encoding.UTF8, "application/json");

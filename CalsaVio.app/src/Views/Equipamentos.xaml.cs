@@ -47,7 +47,7 @@ namespace CalsaVio.app.Views
             {
 
                 Globals.Load();
-                var jsonData = "{\"uid\":\"" + Globals.Auth.Id + "\", \"cid\":\"" + cliente_id.ToString() + "\", \"query\":\"" + EquipamentoNome.Text + "\", \"bid\":\"" + Globals.Auth.Bid + "\", \"code\":\"" + Globals.Auth.Cargo + "\"}";
+                var jsonData = "{\"uid\":\"" + Globals.Auth.Id + "\", \"cid\":\"" + cliente_id.ToString() + "\", \"query\":" + JsonConvert.ToString(EquipamentoNome.Text ?? "") + ", \"bid\":\"" + Globals.Auth.Bid + "\", \"code\":\"" + Globals.Auth.Cargo + "\"}";
                 isLoading = true;
 
                 string url = Globals.UrlService + "/CalsaVioEquipamento/List/" + page.ToString() + "/" + interval.ToString() + "/0/0";

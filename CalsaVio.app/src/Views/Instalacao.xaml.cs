@@ -220,6 +220,7 @@ namespace CalsaVio.app.Views {
                     }
                 }
                 catch (Exception e) {
+                    await DisplayAlert("Erro", "Erro no Servidor", "Fechar");
                 }
 
                 Globals.Unload();

@@ -18,17 +18,17 @@ namespace CalsaVio.app.Views
                 if (item.tipo == 0 || item.tipo == 1)
                 {
                     Title = "Manutenção: " + Globals.Tag;
-                    webview.Source = "https://reports.example/print/equipamentos_manut_print_app.html?ids=" + item.mid.ToString() + "&cli=" + Globals.Cliente + "&tag=" + Globals.Tag + "&b=" + Globals.Auth.Bid;
+                    webview.Source = "https://reports.example/print/equipamentos_manut_print_app.html?ids=" + item.mid.ToString() + "&cli=" + System.Uri.EscapeDataString(Globals.Cliente) + "&tag=" + System.Uri.EscapeDataString(Globals.Tag) + "&b=" + Globals.Auth.Bid;
                 }
                 else if (item.tipo == 3)
                 {
                     Title = "Instalação: " + Globals.Tag;
-                    webview.Source = "https://reports.example/print/equipamentos_install_print_app.html?ids=" + item.mid.ToString() + "&cli=" + Globals.Cliente + "&tag=" + Globals.Tag + "&b=" + Globals.Auth.Bid;
+                    webview.Source = "https://reports.example/print/equipamentos_install_print_app.html?ids=" + item.mid.ToString() + "&cli=" + System.Uri.EscapeDataString(Globals.Cliente) + "&tag=" + System.Uri.EscapeDataString(Globals.Tag) + "&b=" + Globals.Auth.Bid;
                 }
             } else
             {
                 Title = "Manutenção: " + Globals.Tag;
-                webview.Source = "https://reports.example/print/equipamentos_manut_outro_print_app.html?ids=" + item.mid.ToString() + "&cli=" + Globals.Cliente + "&tag=" + Globals.Tag + "&b=" + Globals.Auth.Bid;
+                webview.Source = "https://reports.example/print/equipamentos_manut_outro_print_app.html?ids=" + item.mid.ToString() + "&cli=" + System.Uri.EscapeDataString(Globals.Cliente) + "&tag=" + System.Uri.EscapeDataString(Globals.Tag) + "&b=" + Globals.Auth.Bid;
             }
 		}
 	}

@@ -129,7 +129,7 @@ namespace CalsaVio.app.Views
 					_form.SetEditorValue("q2_txt", Exists.String(manutencao, "q2_txt"));
 					_form.SetEditorValue("q3", Exists.String(manutencao, "q3"));
 					_form.SetCheckboxValue("q4", Exists.Integer(manutencao, "q4").GetValueOrDefault() == 1);
-					if (Exists.Integer(manutencao, "q4").GetValueOrDefault() == 1) _form.SetVisible("q4_txt", true);
+					if (Exists.Integer(manutencao, "q4").GetValueOrDefault() != 1) _form.SetVisible("q4_txt", true);
 					_form.SetEditorValue("q4_txt", Exists.String(manutencao, "q4_txt"));
 					_form.SetEditorValue("q5", Exists.String(manutencao, "q5"));
 					_form.SetEditorValue("q6", Exists.String(manutencao, "q6"));
@@ -178,7 +178,7 @@ namespace CalsaVio.app.Views
             }
 			if (chk.field_name == "q4")
 			{
-				_form.SetVisible("q4_txt", chk.IsChecked);
+				_form.SetVisible("q4_txt", !chk.IsChecked);
 			}
 			if (chk.field_name == "q9")
 			{
@@ -188,7 +188,7 @@ namespace CalsaVio.app.Views
 			{
 				_form.SetVisible("q11,q12,q13,q14,q15,q16", chk.IsChecked);
 			}
-			if (chk.field_name == "q19")
+			if (chk.field_name == "q19" && chk.IsChecked)
 			{
 				Assinatura_Clicked();
 			}

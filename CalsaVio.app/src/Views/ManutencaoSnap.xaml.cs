@@ -13,9 +13,9 @@ namespace CalsaVio.app.Views
             InitializeComponent();
 
             if (item.tipo == 0 || item.tipo == 1)
-                webview.Source = "https://portal.example/print/equipamentos_manut_app.html?ids=" + item.mid + "&cid=" + item.cid + "&tag=" + equipamento.tag + "&tipo=" + item.tipo + "&cli=" + Globals.agenda.nome;
+                webview.Source = "https://portal.example/print/equipamentos_manut_app.html?ids=" + item.mid + "&cid=" + item.cid + "&tag=" + Uri.EscapeDataString(equipamento.tag) + "&tipo=" + item.tipo + "&cli=" + Uri.EscapeDataString(Globals.agenda.nome);
             else if (item.tipo == 3)
-                webview.Source = "https://portal.example/print/equipamentos_install_app.html?ids=" + item.mid + "&cid=" + item.cid + "&tag=" + equipamento.tag + "&tipo=" + item.tipo + "&cli=" + Globals.agenda.nome;
+                webview.Source = "https://portal.example/print/equipamentos_install_app.html?ids=" + item.mid + "&cid=" + item.cid + "&tag=" + Uri.EscapeDataString(equipamento.tag) + "&tipo=" + item.tipo + "&cli=" + Uri.EscapeDataString(Globals.agenda.nome);
             else if(item.tipo == 4)
                 webview.Source = "https://portal.example/services/PmocPrintMobile.aspx?id=" + item.mid +"&data=" + Convert.ToDateTime(item.data_cadastro).ToString("yyyy-MM-dd");
             else if (item.tipo == 5)

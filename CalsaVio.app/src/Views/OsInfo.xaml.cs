@@ -190,11 +190,12 @@ namespace CalsaVio.app.Views
                 TextColor = Color.Black,
                 BackgroundColor = Color.FromRgba(255, 255, 255, 200)
             };
-            cmb.SelectedIndexChanged += DropdownEvent;
             cmb.ItemsSource = ddlist;
             cmb.ItemDisplayBinding = new Binding("name");
             Console.WriteLine(value);
             cmb.SelectedIndex = ddlist.FindIndex(x => x.id == value);
+            cmb.IsEnabled = value != "2";
+            cmb.SelectedIndexChanged += DropdownEvent;
             grid.Children.Add(cmb, 1, c);
 
             c++;

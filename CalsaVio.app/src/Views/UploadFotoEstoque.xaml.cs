@@ -81,12 +81,12 @@ namespace CalsaVio.app.Views
                     }
 
                     var bytes = System.IO.File.ReadAllBytes(imagePath);
-                    HttpClient client = new HttpClient();
-                    MultipartFormDataContent formData = new MultipartFormDataContent();
+                    using HttpClient client = new HttpClient();
+                    using MultipartFormDataContent formData = new MultipartFormDataContent();
                     ByteArrayContent bcontent = new ByteArrayContent(bytes);
                     string nomeArq = Guid.NewGuid().ToString() + ".jpg";
                     formData.Add(bcontent, "File", nomeArq);
-                    var response = await client.PostAsync(uri, formData);
+                    using var response = await client.PostAsync(uri, formData);
                     response.EnsureSuccessStatusCode();
                     string result = response.Content.ReadAsStringAsync().Result;
                     count++;

@@ -69,9 +69,9 @@ namespace CalsaVio.app.Views
                         System.Threading.Thread.Sleep(1);
                     }
                     var bytearrayFromMediaFile = System.IO.File.ReadAllBytes(imagePath);
-                    HttpClient client = new HttpClient();
+                    using HttpClient client = new HttpClient();
                     // Create the HttpContent for the form to be posted.
-                    var form = new MultipartFormDataContent();
+                    using var form = new MultipartFormDataContent();
                     HttpContent content = new ByteArrayContent(bytearrayFromMediaFile);
 
                     var filename = System.Guid.NewGuid().ToString() + ".jpg";

@@ -83,14 +83,14 @@ namespace CalsaVio.app.Views
                         System.Threading.Thread.Sleep(1);
                     }
                     var fileBytes = File.ReadAllBytes(image);
-                    var client = new HttpClient();
-                    MultipartFormDataContent form = new MultipartFormDataContent();
+                    using var client = new HttpClient();
+                    using MultipartFormDataContent form = new MultipartFormDataContent();
 
                     HttpContent content = new ByteArrayContent(fileBytes);
                     string fileName = Guid.NewGuid().ToString() + ".jpg";
 
                     form.Add(content, "File", fileName);
-                    HttpResponseMessage response = await client.PostAsync(url, form);
+                    using HttpResponseMessage response = await client.PostAsync(url, form);
                     response.EnsureSuccessStatusCode();
                     var result = response.Content.ReadAsStringAsync().Result;
                     Globals.Fotos.Add(result);

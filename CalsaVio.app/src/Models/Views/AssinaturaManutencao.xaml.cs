@@ -37,7 +37,7 @@ namespace CalsaVio.app.Models.Views
 			SKCanvas canvas = surface.Canvas;
 			canvas.Clear(SKColors.White);
 
-			SKPaint paint = new SKPaint
+			using SKPaint paint = new SKPaint
 			{
 				IsAntialias = true,
 				Style = SKPaintStyle.Stroke,
@@ -57,6 +57,7 @@ namespace CalsaVio.app.Models.Views
 				canvas.DrawPath(path, paint);
 			}
 
+			image?.Dispose();
 			image = surface.Snapshot();
 
 		}
@@ -126,15 +127,15 @@ namespace CalsaVio.app.Models.Views
 
 				byte[] bytes = File.ReadAllBytes(Path.Combine(pictures, sname));
 
-				var client = new HttpClient();
-				var form = new MultipartFormDataContent();
+				using var client = new HttpClient();
+				using var form = new MultipartFormDataContent();
 				var content = new ByteArrayContent(bytes);
 				string url = Globals.Url + "/services/manutencao_signature.ashx?bid=" + Globals.Auth.Bid + "&code=" + Globals.Auth.Cargo + "&w=700&h=700";
 				form.Add(content, "File", sname);
 
 				var message = client.PostAsync(url, form);
-				HttpResponseMessage response_manut = await message;
-				Globals.Signature = response_manut.Content.ReadAsStringAsync().Result;
+				using HttpResponseMessage response_manut = await message;
+				Globals.Signature = response_manut.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
 
 				if (Globals.Signature == "error")
 				{
